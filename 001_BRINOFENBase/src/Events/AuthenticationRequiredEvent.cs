@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace BRINOFEN.Base.Events
+{
+    /// <summary>
+    /// Its payload is a bool.
+    /// </summary>
+    public class AuthenticationRequiredEvent : PubSubEvent<bool>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace BRINOFEN.Base.Messages
+{
+    /// <summary>
+    /// Carries a carousel index.
+    /// </summary>
+    public class CarouselPositionMessage
+    {
+        public int CarouselPosition { get; set; }
+    }
+}
