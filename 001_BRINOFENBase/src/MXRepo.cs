@@ -11,7 +11,7 @@ namespace BRINOFEN.Base
 {
     /// <summary>
     /// Synchronous access over one SQLite-net connection; most failures come back as null, -1 or
-    /// false instead of exceptions, but Transaction does not catch.
+    /// false instead of exceptions, but Transaction rolls back and rethrows.
     /// </summary>
     public class BaseRepository
     {
@@ -95,18 +95,42 @@ namespace BRINOFEN.Base
         }
 
         /// <summary>
-        /// Commands run in list order inside one transaction and are committed together.
+        /// The same query with its values bound to the ? placeholders.
+        /// </summary>
+        public List<T> GetQuery<T>(string query, params object[] args) where T : IContentNode, new()
+        {
+            try
+            {
+                return conn.Query<T>(query, args);
+            }
+            catch (Exception e)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Commands run in list order inside one transaction and are committed together. A failing
+        /// command rolls the whole list back, so no transaction stays open, and its exception is
+        /// rethrown to the caller.
         /// </summary>
         public void Transaction(List<string> commands)
         {
             conn.BeginTransaction();
-
-            foreach (var command in commands)
+            try
             {
-                conn.Execute(command);
-            }
+                foreach (var command in commands)
+                {
+                    conn.Execute(command);
+                }
 
-            conn.Commit();
+                conn.Commit();
+            }
+            catch (Exception)
+            {
+                conn.Rollback();
+                throw;
+            }
         }
 
         
@@ -177,6 +201,22 @@ namespace BRINOFEN.Base
                 return false;
             }
         }
+
+        /// <summary>
+        /// The same command with its values bound to the ? placeholders.
+        /// </summary>
+        public Boolean ExecuteScalarCommand(string command, params object[] args)
+        {
+            try
+            {
+                conn.Execute(command, args);
+                return true;
+            }
+            catch (Exception e)
+            {
+                return false;
+            }
+        }
     }
 
     /// <summary>
@@ -234,6 +274,18 @@ namespace BRINOFEN.Base
             return queryResult;
         }
 
+        public async System.Threading.Tasks.Task<List<T>> GetQueryAsync<T>(string query, params object[] args) where T : IContentNode, new()
+        {
+            try
+            {
+                return await conn.QueryAsync<T>(query, args);
+            }
+            catch (Exception e)
+            {
+                return null;
+            }
+        }
+
         public async System.Threading.Tasks.Task<Boolean> ExecuteScalarCommand(string command)
         {
             try
@@ -251,6 +303,25 @@ namespace BRINOFEN.Base
             }
         }
 
+        /// <summary>
+        /// The same command with its values bound to the ? placeholders, logged the same way.
+        /// </summary>
+        public async System.Threading.Tasks.Task<Boolean> ExecuteScalarCommand(string command, params object[] args)
+        {
+            try
+            {
+                await conn.ExecuteAsync(command, args);
+                return true;
+            }
+            catch (Exception e)
+            {
+                var sqlLog =
+                    "INSERT OR REPLACE INTO Settings ([Key], [Value]) VALUES('UpdateError', ?)";
+                await conn.ExecuteAsync(sqlLog, e.Message);
+                return false;
+            }
+        }
+
         public async System.Threading.Tasks.Task<int> DeleteValueAsync(IContentNode writeObject)
         {
             try
@@ -260,6 +331,25 @@ namespace BRINOFEN.Base
             catch (Exception e)
             {
                 return -1;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Lazily creates one Repository on first access; every later caller shares that instance.
+    /// </summary>
+    public static partial class MXRepo
+    {
+        private static Repository repository;
+        public static Repository Repository
+        {
+            get
+            {
+                if (repository == null)
+                {
+                    repository = new Repository();
+                }
+                return repository;
             }
         }
     }

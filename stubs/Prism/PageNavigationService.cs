@@ -84,6 +84,8 @@ namespace Prism.Navigation
             }
             catch (Exception ex)
             {
+                // Prism hands the failure back in the result; it is also printed, as a device's log would show it.
+                Console.WriteLine($"[navigation] {name} failed: {ex}");
                 return new NavigationResult { Exception = ex };
             }
         }

@@ -98,7 +98,8 @@ app.MapPost("/api/Services/Authentication/PermissionList", async (HttpRequest re
     return Results.Json(new
     {
         m.Permissions,
-        Features = new[] { JsonSerializer.Serialize(links, PackBuilder.Json), m.Card?.ToJsonString(PackBuilder.Json) ?? "{}" }
+        // Features[0]: the partner links JSON; Features[1]: the permission list as the app stores it ('_'-joined).
+        Features = new[] { JsonSerializer.Serialize(links, PackBuilder.Json), string.Join("_", m.Permissions) }
     });
 });
 

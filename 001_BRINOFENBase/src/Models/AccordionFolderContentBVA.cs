@@ -26,7 +26,7 @@ namespace BRINOFEN.Base.Models
 
             contentNodes = _contentRepository.GetChildrenNodeIdAndTableName(this.ParentNodeId);
 
-            foreach (Structure node in contentNodes)
+            foreach (BRINOFEN.Base.Structure node in contentNodes)
             {
                 node.NodeName = _contentRepository.GetNodeNameByIdAndTableName(node.NodeId, node.TableName);
             }
@@ -37,7 +37,7 @@ namespace BRINOFEN.Base.Models
             int colorCounter = 0;
             int nodeCounter = 0;
             bool bottomMarginElementCreated = false;
-            foreach (Structure node in contentNodes)
+            foreach (BRINOFEN.Base.Structure node in contentNodes)
             {
                 nodeCounter++;
                 if (node.TableName == "Folder")
@@ -86,7 +86,7 @@ namespace BRINOFEN.Base.Models
                         groupItem.Children.Add(groupTitle);
                         groupItem.Children.Add(arrowUp);
 
-                        List<Structure> childItems = new List<Structure>();
+                        List<BRINOFEN.Base.Structure> childItems = new List<BRINOFEN.Base.Structure>();
 
                         if ((bool)Application.Current.Resources["SupportFlatPlan"] == true)
                         {
@@ -97,7 +97,7 @@ namespace BRINOFEN.Base.Models
                         }
 
                         int childCounter = 0;
-                        foreach (Structure child in childItems)
+                        foreach (BRINOFEN.Base.Structure child in childItems)
                         {
                             childCounter++;
                             if (!child.NodeName.ToLower().Contains("ad |"))

@@ -79,6 +79,7 @@ namespace BRINOFEN.Base.Models
         protected Label downloadingMessage;
 
         protected List<BRINOFEN.Base.Structure> contentNodes = new List<BRINOFEN.Base.Structure>();
+        protected StackLayout contentMenu;
         protected Folder contentFolder;
         protected WidgetSettings widgetSettings;
 

@@ -1,7 +1,6 @@
 using FFImageLoading.Forms;
 using BRINOFEN.Base.CustomRenderers;
 using BRINOFEN.Base.Events;
-using BRINOFEN.Base.FontIcons;
 using BRINOFEN.Base.Infrastructure;
 using BRINOFEN.Base.Services;
 using BRINOFEN.Base.Services.Interfaces;

@@ -1,4 +1,5 @@
 using BRINOFEN.Base.CustomRenderers;
+using CollectionView = BRINOFEN.Base.CustomRenderers.CollectionView;
 using BRINOFEN.Base.Events;
 using BRINOFEN.Base.Infrastructure;
 using BRINOFEN.Base.Messages;

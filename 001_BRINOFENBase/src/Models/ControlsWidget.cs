@@ -69,7 +69,7 @@ namespace BRINOFEN.Base.Models
                     Style = (Style)Application.Current.Resources[string.Format("OptionStack_{0}", i)]
                 };
 
-                Image controlsImage = new Image
+                Xamarin.Forms.Image controlsImage = new Xamarin.Forms.Image
                 {
                     Style = (Style)Application.Current.Resources[string.Format("ControlIcon_{0}", i)]
                 };

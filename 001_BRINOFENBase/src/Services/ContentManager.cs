@@ -495,7 +495,7 @@ namespace BRINOFEN.Base.Services
                 }
 
                 string updateSQLCommand = "UPDATE Folder SET IsDownloaded = 0 WHERE Id = '" + EscapeSqlValue(folderId) + "'";
-                _contentRepository.ExecuteSQLCommandAsync(updateSQLCommand);
+                await _contentRepository.ExecuteSQLCommandAsync(updateSQLCommand);
             }
             catch (Exception)
             {

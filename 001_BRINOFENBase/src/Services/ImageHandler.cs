@@ -34,7 +34,7 @@ namespace BRINOFEN.Base.Services
 			}
 			else
 			{
-				imageFromLocation = ImagesLocalPath + "/" + imageLocation;
+				imageFromLocation = (ImagesLocalPath ?? (ImagesLocalPath = FileManager.CreateDirectory(IMAGES_DIRECTORY).Result)) + "/" + imageLocation;
 			}
 
             return imageFromLocation;

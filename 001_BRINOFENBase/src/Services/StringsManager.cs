@@ -39,9 +39,9 @@ namespace BRINOFEN.Base.Services
                     int trimIndex = title.Substring(0, linelength).LastIndexOf(' ');
                     if (trimIndex > linelength - 10)
                     {
-                        // The character before the space is also dropped. For example, "Learning
-                        // Path" with a space at index 8 becomes "Learnin...".
-                        menuTitle = title.Substring(0, trimIndex - 1) + "...";
+                        // The cut is made at the space. For example, "Learning Path" with a space
+                        // at index 8 becomes "Learning...".
+                        menuTitle = title.Substring(0, trimIndex) + "...";
                     }
                     else
                     {

@@ -7,7 +7,6 @@ using Prism.Events;
 using Prism.Navigation;
 using Xamarin.Forms;
 using BRINOFEN.Base.Events;
-using BRINOFEN.Base.Extensions;
 using BRINOFEN.Base.Messages;
 using BRINOFEN.Base.Infrastructure;
 using BRINOFEN.Base.Models;
@@ -21,8 +20,6 @@ using BRINOFEN.Base.Services.Interfaces;
 using BRINOFEN.Base.ViewModels.MasterDetailRoot;
 using Prism.Services;
 using System.Threading.Tasks;
-using BRINOFEN.Base.ViewModels.GDPR;
-using BRINOFEN.Base.Views.GDPR;
 
 namespace BRINOFEN.Base.ViewModels
 {

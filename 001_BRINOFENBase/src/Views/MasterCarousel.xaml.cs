@@ -2,17 +2,16 @@ using System;
 
 using Prism.Ioc;
 
-using BRINOFEN.Base.Helpers;
 using BRINOFEN.Base.Models;
 using BRINOFEN.Base.Models.Interfaces;
 using BRINOFEN.Base.Models.Structure;
-using BRINOFEN.Base.Translation;
 using BRINOFEN.Base.ViewModels;
 using BRINOFEN.Base.ViewModels.MasterDetailRoot;
 
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace BRINOFEN.Base.Views
 {

@@ -1,16 +1,13 @@
 using System;
-using BRINOFEN.Base.Common.Extensions;
-using BRINOFEN.Base.Constants.Fonts;
-using BRINOFEN.Base.Helpers;
-using BRINOFEN.Base.Logger;
 using BRINOFEN.Base.Messages;
 using BRINOFEN.Base.Models.Menu;
 using BRINOFEN.Base.ViewModels;
 using BRINOFEN.Base.ViewModels.Menu;
-using BRINOFEN.Base.Views.Menu;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 using Xamarin.Forms.Xaml;
 
 namespace BRINOFEN.Base.Views
@@ -46,6 +43,7 @@ namespace BRINOFEN.Base.Views
                 {
                     Models.Structure.Grouping<SelectCategoryViewModel, ExpandableMenuItem> selectedSection = e.SelectedItem as Models.Structure.Grouping<SelectCategoryViewModel, ExpandableMenuItem>;
                     ViewModel.ItemClicked.Execute(selectedSection);
+                    ScrollMenuToCurrentItem(null);
                 }
                 else
                 {

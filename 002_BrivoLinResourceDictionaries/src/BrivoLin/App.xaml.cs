@@ -4,12 +4,16 @@ using BRINOFEN.Base;
 using BRINOFEN.Base.Models.Auth;
 using BRINOFEN.Base.Services;
 using BRINOFEN.Base.Services.Interfaces;
+using BRINOFEN.Base.Services.CPD;
 using BRINOFEN.Base.Services.UserData;
+using BRINOFEN.Base.ViewModels.MasterDetailRoot;
 using BRINOFEN.Base.ViewModels.Auxiliary.LoginPages;
 using Newtonsoft.Json;
 using Prism.Events;
-using BrivoLin.Pages.Generic;
-using BrivoLin.Pages.Home;
+using BRINOFEN.Base.CustomRenderers;
+using BRINOFEN.Base.ViewModels;
+using BRINOFEN.Base.Views;
+using BRINOFEN.Base.Views.MasterDetailRoot;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
@@ -113,6 +117,21 @@ namespace BrivoLin
             {
                 var x = ex.Message;
             }
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterInstance(MXRepo.Repository);
+            containerRegistry.RegisterSingleton<IErrorLog, ErrorLog>();
+            containerRegistry.RegisterSingleton<StringsManager>();
+            containerRegistry.RegisterSingleton<InAppPurchaseService>();
+            containerRegistry.RegisterSingleton<SharingService>();
+            containerRegistry.RegisterSingleton<ICPDManager, BaseCPDManager>();
+
+            containerRegistry.RegisterForNavigation<InitialDataLoadingPage, InitialDataLoadingPageViewModel>();
+            containerRegistry.RegisterForNavigation<MXMasterDetailPage>();
+            containerRegistry.RegisterForNavigation<BaseNavigationPage, BaseNavigationPageViewModel>();
+            containerRegistry.RegisterForNavigation<MasterCarousel, MasterCarouselViewModel>();
         }
 
         protected override void OnStart()

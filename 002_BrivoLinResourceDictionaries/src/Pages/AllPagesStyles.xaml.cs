@@ -8,7 +8,7 @@ namespace BrivoLin.ResourceDictionaries.Pages
     {
         public AllPagesStyles()
         {
-            // Loads AllPagesStyles.xaml, which defines no styles, so this dictionary stays empty.
+            // Loads AllPagesStyles.xaml: the styles the widgets and pages look up by key.
             InitializeComponent();
         }
     }

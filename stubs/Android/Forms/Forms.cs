@@ -144,11 +144,12 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    // The screen of a common phone: 1080 x 1920 pixels at 2.625 pixels a dp.
+    // The screen of a common phone: 1080 x 1920 pixels at 2.625 pixels a dp (the device's DisplayMetrics).
     sealed class ScreenInfo : DeviceInfo
     {
-        public override Size PixelScreenSize => new Size(1080, 1920);
-        public override Size ScaledScreenSize => new Size(1080 / ScalingFactor, 1920 / ScalingFactor);
-        public override double ScalingFactor => 2.625;
+        static global::Android.Util.DisplayMetrics Metrics => global::Android.App.Application.Context.Resources.DisplayMetrics;
+        public override Size PixelScreenSize => new Size(Metrics.WidthPixels, Metrics.HeightPixels);
+        public override Size ScaledScreenSize => new Size(Metrics.WidthPixels / ScalingFactor, Metrics.HeightPixels / ScalingFactor);
+        public override double ScalingFactor => Metrics.Density;
     }
 }

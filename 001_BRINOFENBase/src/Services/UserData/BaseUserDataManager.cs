@@ -25,6 +25,7 @@ namespace BRINOFEN.Base.Services.UserData
 
         protected readonly IErrorLog _errorLog;
         private string dataDomainKey = "CDNUrl";
+        private string userDataDomainKey = "UserDataUrl";
 
         protected string _compareUserContentVersionsUrl;
         protected string _getUserContentFromServer;
@@ -54,8 +55,8 @@ namespace BRINOFEN.Base.Services.UserData
 
         private void BuildUrls()
         {
-            // Only the export URL follows the stored domain setting; the compare, download and
-            // upload URLs are fixed.
+            // The export URL follows the stored CDN domain setting; the compare, download and
+            // upload URLs follow the stored user-data domain setting.
             Settings settings = _contentRepository.GetSettingsForKey(dataDomainKey);
             string domain = string.Empty;
             // A missing setting or a blank value both fall back to the built-in domain.
@@ -69,9 +70,16 @@ namespace BRINOFEN.Base.Services.UserData
             }
             _exportSummaryUrl = domain + "/editor/ExportUserContent/Post";
 
-            _compareUserContentVersionsUrl = "https://cms.learningcontent.example/api/services/CpdService/CompareUserDataVersion";
-            _getUserContentFromServer = "https://cms.learningcontent.example/api/services/CpdService/GetUserData/";
-            _pushUserContentToServer = "https://cms.learningcontent.example/api/services/CpdService/SaveUserData";
+            _compareUserContentVersionsUrl = GetUserDataDomain() + "/api/services/CpdService/CompareUserDataVersion";
+            _getUserContentFromServer = GetUserDataDomain() + "/api/services/CpdService/GetUserData/";
+            _pushUserContentToServer = GetUserDataDomain() + "/api/services/CpdService/SaveUserData";
+        }
+
+        protected string GetUserDataDomain()
+        {
+            Settings settings = _contentRepository.GetSettingsForKey(userDataDomainKey);
+            // A missing setting or a blank value both fall back to the built-in domain.
+            return settings == null || string.IsNullOrWhiteSpace(settings.Value) ? "https://cms.learningcontent.example" : settings.Value;
         }
 
 
@@ -200,6 +208,7 @@ namespace BRINOFEN.Base.Services.UserData
                     {
                         Id = uc.Id.ToString(),
                         ArticleId = uc.ArticleId.ToString(),
+                        CpdGuid = uc.CpdGuid.ToString(),
                         Name = uc.Name,
                         Deleted = uc.Deleted,
                         UserId = uc.UserId,
@@ -221,8 +230,8 @@ namespace BRINOFEN.Base.Services.UserData
                     user.Location = stampAndUserContent.UserInformation.Location;
                     user.UserEmail = stampAndUserContent.UserInformation.Email;
                     // A null year from the server keeps the local value instead of clearing it.
-                    user.CPDYear = stampAndUserContent.UserInformation.CPDYear == null ? user.CPDYear : (int)stampAndUserContent.UserInformation.CPDYear;
-                    user.ActiveCPDYear = stampAndUserContent.UserInformation.ActiveCPDYear == null ? user.ActiveCPDYear : (int)stampAndUserContent.UserInformation.ActiveCPDYear;
+                    user.CPDYear = stampAndUserContent.UserInformation.CPDYear == null ? user.CPDYear : stampAndUserContent.UserInformation.CPDYear;
+                    user.ActiveCPDYear = stampAndUserContent.UserInformation.ActiveCPDYear == null ? user.ActiveCPDYear : stampAndUserContent.UserInformation.ActiveCPDYear;
                     _contentRepository.SaveUserInfo(user);
                 }
             }

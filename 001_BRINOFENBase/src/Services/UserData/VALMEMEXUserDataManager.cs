@@ -10,7 +10,6 @@ using BRINOFEN.Base.Services.Interfaces;
 using BRINOFEN.Base.Events;
 using BRINOFEN.Base.Models.Content.Learning;
 using BRINOFEN.Base.Models.User;
-using BRINOFEN.Base.Models.Content.Learning.CPD;
 using BRINOFEN.Base.Models.Profile;
 
 namespace BRINOFEN.Base.Services.UserData
@@ -24,9 +23,9 @@ namespace BRINOFEN.Base.Services.UserData
         public VALMEMEXUserDataManager(Repository contentRepository, IEventAggregator eventAggregator, IErrorLog errorLog)
             : base(contentRepository, eventAggregator, errorLog)
         {
-            _compareUserContentVersionsUrl = "https://cms.learningcontent.example/api/services/CpdService/CompareUserDataVersion";
-            _getUserContentFromServer = "https://cms.learningcontent.example/api/services/CpdService/GetUserData/";
-            _pushUserContentToServer = "https://cms.learningcontent.example/api/services/CpdService/SaveUserData";
+            _compareUserContentVersionsUrl = GetUserDataDomain() + "/api/services/CpdService/CompareUserDataVersion";
+            _getUserContentFromServer = GetUserDataDomain() + "/api/services/CpdService/GetUserData/";
+            _pushUserContentToServer = GetUserDataDomain() + "/api/services/CpdService/SaveUserData";
 
         }
 
@@ -208,6 +207,7 @@ namespace BRINOFEN.Base.Services.UserData
                         ArticleId = uc.ArticleId.ToString(),
                         CpdGuid = uc.CpdGuid.ToString(),
                         Name = uc.Name,
+                        Deleted = uc.Deleted,
                         UserId = uc.UserId,
                         UpdateDate = uc.UpdateDate.ToString("yyyy-MM-dd HH:mm:ss.fffffff"),
                         ContentType = uc.ContentType,

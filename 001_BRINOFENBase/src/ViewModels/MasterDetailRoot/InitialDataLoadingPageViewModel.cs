@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using BRINOFEN.Base.Models.Content;
-using BRINOFEN.Base.Models.NToCData;
 
 namespace BRINOFEN.Base.ViewModels.MasterDetailRoot
 {

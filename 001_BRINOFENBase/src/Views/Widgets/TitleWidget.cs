@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Prism.Navigation;
-using BRINOFEN.Base.Helpers;
 using Prism.Events;
 using Prism.Common;
 using BRINOFEN.Base.Services;

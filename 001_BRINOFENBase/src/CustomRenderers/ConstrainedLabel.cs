@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace BRINOFEN.Base.CustomRenderers
+{
+    /// <summary>
+    /// A label cut to MaxLines by its renderer.
+    /// </summary>
+    public class ConstrainedLabel : Label
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using Prism.Events;
+
+namespace BRINOFEN.Base.Events
+{
+    /// <summary>
+    /// Moves the carousel to the given index.
+    /// </summary>
+    public class SetCarouselPositionByIndexEvent : PubSubEvent<int> { }
+}

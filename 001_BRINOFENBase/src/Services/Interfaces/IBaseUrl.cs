@@ -1,0 +1,10 @@
+namespace BRINOFEN.Base.Services.Interfaces
+{
+    /// <summary>
+    /// The base address of content bundled with the app.
+    /// </summary>
+    public interface IBaseUrl
+    {
+        string Get();
+    }
+}

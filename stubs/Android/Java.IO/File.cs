@@ -1,0 +1,10 @@
+// Stand-in for Java.IO.File (Mono.Android): a path on the device's file system.
+namespace Java.IO
+{
+    public class File : Java.Lang.Object
+    {
+        public File(string path) => AbsolutePath = System.IO.Path.GetFullPath(path);
+
+        public string AbsolutePath { get; }
+    }
+}
