@@ -26,7 +26,7 @@ namespace BrivoLin.Tests
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "BrivoLin.sln")))
                 dir = dir.Parent;
-            var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Parent.Name;
+            var configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
             var dll = Path.Combine(dir.FullName, "stubs", "Server", "bin", configuration, "net10.0", "Server.dll");
             var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {address}")
             {
