@@ -89,9 +89,10 @@ CREATE TABLE User (
   ActiveCPDYear TEXT,
   VALMEMEXUserId int);
 
--- Deleted: 1 deleted, 0 or -1 (rows from before the column) not deleted.
+-- Id: the server's number; a record saved without one (the form pages) is numbered by SQLite, a member's
+-- unsynced record carries a negative one. Deleted: 1 deleted, 0 or -1 (rows from before the column) not deleted.
 CREATE TABLE UserContent (
-  Id TEXT PRIMARY KEY COLLATE NOCASE,
+  Id INTEGER PRIMARY KEY,
   ArticleId TEXT COLLATE NOCASE,
   UserId TEXT COLLATE NOCASE,
   ContentType TEXT,
