@@ -40,8 +40,8 @@ namespace BrivoLin.Host
             instrumentation.CallActivityOnResume(Activity);
         }
 
-        // The database rows the app reads its content and user-data server from, written into the device's database
-        // (copied from the app's seed as the app itself would) before the app starts.
+        // The database rows the app reads its content, user-data and podcast servers from, written into the device's
+        // database (copied from the app's seed as the app itself would) before the app starts.
         void PointSettingsAtServer()
         {
             var files = new FileAccessService();
@@ -50,7 +50,7 @@ namespace BrivoLin.Host
             using (var db = new SQLiteConnection(dbPath, true))
             {
                 var address = server.ToString().TrimEnd('/');
-                foreach (var key in new[] { "CDNUrl", "UserDataUrl" })
+                foreach (var key in new[] { "CDNUrl", "UserDataUrl", "PodcastUrl" })
                     db.Execute("INSERT OR REPLACE INTO Settings ([Key], [Value]) VALUES (?, ?)", key, address);
             }
         }

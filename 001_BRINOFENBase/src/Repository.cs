@@ -100,6 +100,8 @@ namespace BRINOFEN.Base
 
         public void SetTextSizePreset(string size) => SetSetting(TEXT_SIZE_KEY, size);
 
+        public string GetTextSizePreset() => GetSettingsForKey(TEXT_SIZE_KEY)?.Value;
+
         /// <summary>
         /// Clears the content, the users and their records, so the app starts over with the initial
         /// download. The schema, its version and the other settings (such as CDNUrl) stay.

@@ -24,6 +24,7 @@ namespace BRINOFEN.Base.ViewModels
         private readonly Repository _contentRepository;
         private readonly BRINOFEN.Base.Services.Interfaces.IErrorLog _errorLog;
         private ObservableCollection<MediaPlayerItem> mediaPlayerItems;
+        private string podcastDomainKey = "PodcastUrl";
         public BaseMediaPlayerHomePageViewModel(Repository contentRepository,
             BRINOFEN.Base.Services.Interfaces.IErrorLog errorLog,
             INavigationService navigationService) : base(navigationService)
@@ -70,7 +71,7 @@ namespace BRINOFEN.Base.ViewModels
 
             try
             {
-                var url = "https://api.soundcloud.com/users/20761437/playlists?client_id=YOUR_SOUNDCLOUD_CLIENT_ID&representation=compact";
+                var url = GetPodcastDomain() + "/users/20761437/playlists?client_id=YOUR_SOUNDCLOUD_CLIENT_ID&representation=compact";
                 var jsonResponse = await httpService.GenericGetJsonRequest(url, "");
                 // A null or non-array response throws here and falls through to the catch.
                 var list = JsonConvert.DeserializeObject<List<PlaylistInfo>>(jsonResponse);
@@ -100,6 +101,16 @@ namespace BRINOFEN.Base.ViewModels
                 httpService = null;
                 playlists = null;
             }
+        }
+
+        /// <summary>
+        /// The podcast service's address, from the stored setting; a missing setting or a blank
+        /// value both fall back to the built-in domain.
+        /// </summary>
+        private string GetPodcastDomain()
+        {
+            var settings = _contentRepository.GetSettingsForKey(podcastDomainKey);
+            return settings == null || string.IsNullOrWhiteSpace(settings.Value) ? "https://api.soundcloud.com" : settings.Value;
         }
 
         private void DoClosePage()

@@ -24,8 +24,7 @@ namespace BRINOFEN.Base.ViewModels
 
     /// <summary>
     /// Drives the podcast player page. It fills MediaPlayerItems from a hosted playlist and points
-    /// VideoSource at the stream of the chosen track. Shown code only appends to the list and never
-    /// replaces it.
+    /// VideoSource at the stream of the chosen track.
     /// </summary>
     public class BaseMediaPlayerPageViewModel : BaseViewModel
     {
@@ -46,6 +45,8 @@ namespace BRINOFEN.Base.ViewModels
 
         private double _playerHeight;
         private bool _hasConnection;
+        private string podcastDomainKey = "PodcastUrl";
+        private INavigationParameters _parameters;
 
         
         public BaseMediaPlayerPageViewModel(INavigationService navigationService, INetworkService networkService, Repository contentRepository, IAnalytics analytics, IErrorLog errorLog) : base(navigationService)
@@ -72,13 +73,14 @@ namespace BRINOFEN.Base.ViewModels
         }
 
         /// <summary>
-        /// Refreshes the connection flag, then loads the default playlist. The tracks are appended
-        /// to the current items rather than replacing them.
+        /// Refreshes the connection flag, then loads again the playlist the page was opened for, in
+        /// place of the items shown.
         /// </summary>
-        private async void DoUpdateConnectionState()
+        private void DoUpdateConnectionState()
         {
             HasConnection = _networkService.IsConnected();
-            await LoadPlaylistItems();
+            MediaPlayerItems.Clear();
+            Initialize(_parameters);
         }
 
         public DelegateCommand ClosePage { get; set; }
@@ -138,6 +140,7 @@ namespace BRINOFEN.Base.ViewModels
         /// </summary>
         public override async void Initialize(INavigationParameters parameters)
         {
+            _parameters = parameters;
             if (parameters != null && parameters.ContainsKey("id") &&
                 parameters.ContainsKey("title") && parameters.ContainsKey("imageUrl"))
             {
@@ -146,7 +149,7 @@ namespace BRINOFEN.Base.ViewModels
                 var playlistId = (string) parameters["id"];
                 // This request has no limit or linked_partitioning query, unlike the default
                 // playlist request.
-                var playlistUrl = "https://api.soundcloud.com/playlists/" + playlistId + "/tracks?client_id=YOUR_SOUNDCLOUD_CLIENT_ID";
+                var playlistUrl = GetPodcastDomain() + "/playlists/" + playlistId + "/tracks?client_id=YOUR_SOUNDCLOUD_CLIENT_ID";
                 MediaPlayerItems.AddRange(await GetPlaylists(playlistUrl));
                 
             }
@@ -166,7 +169,7 @@ namespace BRINOFEN.Base.ViewModels
             var playlistId = (string)Application.Current.Resources["PodcastPlaylistId"];
             // limit=20 caps the first page. The next_href in the response, when present, ends up
             // in NextPlaylistHref.
-            var playlistUrl = "https://api.soundcloud.com/playlists/" + playlistId + "/tracks?client_id=YOUR_SOUNDCLOUD_CLIENT_ID&limit=20&linked_partitioning=1";
+            var playlistUrl = GetPodcastDomain() + "/playlists/" + playlistId + "/tracks?client_id=YOUR_SOUNDCLOUD_CLIENT_ID&limit=20&linked_partitioning=1";
             
             try
             {
@@ -184,7 +187,7 @@ namespace BRINOFEN.Base.ViewModels
         /// </summary>
         public void Play(string id)
         {
-            var songUrl = "https://api.soundcloud.com/tracks/" + id + "/stream?client_id=YOUR_SOUNDCLOUD_CLIENT_ID";
+            var songUrl = GetPodcastDomain() + "/tracks/" + id + "/stream?client_id=YOUR_SOUNDCLOUD_CLIENT_ID";
             // Clears every flag first, so at most one item is marked current.
             foreach (var item in MediaPlayerItems)
             {
@@ -253,6 +256,16 @@ namespace BRINOFEN.Base.ViewModels
                 collections = null;
                 playlists = null;
             }
+        }
+
+        /// <summary>
+        /// The podcast service's address, from the stored setting; a missing setting or a blank
+        /// value both fall back to the built-in domain.
+        /// </summary>
+        private string GetPodcastDomain()
+        {
+            var settings = _contentRepository.GetSettingsForKey(podcastDomainKey);
+            return settings == null || string.IsNullOrWhiteSpace(settings.Value) ? "https://api.soundcloud.com" : settings.Value;
         }
 
         private void DoClosePage()

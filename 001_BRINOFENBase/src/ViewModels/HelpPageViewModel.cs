@@ -1,4 +1,3 @@
-using BRINOFEN.Base.Enums;
 using BRINOFEN.Base.Events;
 using BRINOFEN.Base.Models.Util;
 using BRINOFEN.Base.Services;
@@ -15,7 +14,6 @@ using Xamarin.Forms;
 using System.Linq;
 using BRINOFEN.Base.Models.Analytic;
 using BRINOFEN.Base.ViewModels.MasterDetailRoot;
-using BRINOFEN.Base.Extensions;
 using Plugin.InAppBilling;
 using Xamarin.Essentials;
 using BRINOFEN.Base.Models.Interfaces;
@@ -112,7 +110,7 @@ namespace BRINOFEN.Base.ViewModels
             NavigationParameters np = new NavigationParameters("videoLink=" + url2);
             await _navigationService.NavigateAsync("VideoPlayerPage",np);
             // This flag is written only after the navigation task has completed.
-            App.Current.Properties["IsSearchResultDisplayPageOpen"] = false;
+            Application.Current.Properties["IsSearchResultDisplayPageOpen"] = false;
         }
         public override void Initialize(INavigationParameters parameters)
         {

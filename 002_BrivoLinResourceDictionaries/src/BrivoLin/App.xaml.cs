@@ -108,6 +108,8 @@ namespace BrivoLin
         protected override async void OnInitialized()
         {
             InitializeComponent();
+            // The article text size chosen in Settings, kept in the database; regular until one is chosen.
+            Properties["TextSize"] = Container.Resolve<Repository>().GetTextSizePreset() ?? "font-regular";
 
             try
             {
@@ -132,6 +134,10 @@ namespace BrivoLin
             containerRegistry.RegisterForNavigation<MXMasterDetailPage>();
             containerRegistry.RegisterForNavigation<BaseNavigationPage, BaseNavigationPageViewModel>();
             containerRegistry.RegisterForNavigation<MasterCarousel, MasterCarouselViewModel>();
+            containerRegistry.RegisterForNavigation<SettingsPage, SettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<HelpPage, HelpPageViewModel>();
+            containerRegistry.RegisterForNavigation<BaseMediaPlayerHomePage, BaseMediaPlayerHomePageViewModel>();
+            containerRegistry.RegisterForNavigation<BaseMediaPlayerPage, BaseMediaPlayerPageViewModel>();
         }
 
         protected override void OnStart()
