@@ -8,7 +8,6 @@ using BRINOFEN.Base;
 using BRINOFEN.Base.Services;
 using BRINOFEN.Base.ViewModels;
 using BRINOFEN.Base.Views;
-using BRINOFEN.Base.Views.MasterDetailRoot;
 using BRINOFEN.Base.ViewModels.MasterDetailRoot;
 using FormsVideoLibrary;
 using Xamarin.Forms;

@@ -24,7 +24,6 @@ namespace BRINOFEN.Base.ViewModels
         private readonly Repository _contentRepository;
         private readonly BRINOFEN.Base.Services.Interfaces.IErrorLog _errorLog;
         private ObservableCollection<MediaPlayerItem> mediaPlayerItems;
-        private string podcastDomainKey = "PodcastUrl";
         public BaseMediaPlayerHomePageViewModel(Repository contentRepository,
             BRINOFEN.Base.Services.Interfaces.IErrorLog errorLog,
             INavigationService navigationService) : base(navigationService)
@@ -71,7 +70,7 @@ namespace BRINOFEN.Base.ViewModels
 
             try
             {
-                var url = GetPodcastDomain() + "/users/20761437/playlists?client_id=YOUR_SOUNDCLOUD_CLIENT_ID&representation=compact";
+                var url = PodcastDomain.Get(_contentRepository) + "/users/20761437/playlists?client_id=YOUR_SOUNDCLOUD_CLIENT_ID&representation=compact";
                 var jsonResponse = await httpService.GenericGetJsonRequest(url, "");
                 // A null or non-array response throws here and falls through to the catch.
                 var list = JsonConvert.DeserializeObject<List<PlaylistInfo>>(jsonResponse);
@@ -101,16 +100,6 @@ namespace BRINOFEN.Base.ViewModels
                 httpService = null;
                 playlists = null;
             }
-        }
-
-        /// <summary>
-        /// The podcast service's address, from the stored setting; a missing setting or a blank
-        /// value both fall back to the built-in domain.
-        /// </summary>
-        private string GetPodcastDomain()
-        {
-            var settings = _contentRepository.GetSettingsForKey(podcastDomainKey);
-            return settings == null || string.IsNullOrWhiteSpace(settings.Value) ? "https://api.soundcloud.com" : settings.Value;
         }
 
         private void DoClosePage()

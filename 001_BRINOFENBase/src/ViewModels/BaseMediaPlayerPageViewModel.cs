@@ -45,7 +45,6 @@ namespace BRINOFEN.Base.ViewModels
 
         private double _playerHeight;
         private bool _hasConnection;
-        private string podcastDomainKey = "PodcastUrl";
         private INavigationParameters _parameters;
 
         
@@ -149,7 +148,7 @@ namespace BRINOFEN.Base.ViewModels
                 var playlistId = (string) parameters["id"];
                 // This request has no limit or linked_partitioning query, unlike the default
                 // playlist request.
-                var playlistUrl = GetPodcastDomain() + "/playlists/" + playlistId + "/tracks?client_id=YOUR_SOUNDCLOUD_CLIENT_ID";
+                var playlistUrl = PodcastDomain.Get(_contentRepository) + "/playlists/" + playlistId + "/tracks?client_id=YOUR_SOUNDCLOUD_CLIENT_ID";
                 MediaPlayerItems.AddRange(await GetPlaylists(playlistUrl));
                 
             }
@@ -169,7 +168,7 @@ namespace BRINOFEN.Base.ViewModels
             var playlistId = (string)Application.Current.Resources["PodcastPlaylistId"];
             // limit=20 caps the first page. The next_href in the response, when present, ends up
             // in NextPlaylistHref.
-            var playlistUrl = GetPodcastDomain() + "/playlists/" + playlistId + "/tracks?client_id=YOUR_SOUNDCLOUD_CLIENT_ID&limit=20&linked_partitioning=1";
+            var playlistUrl = PodcastDomain.Get(_contentRepository) + "/playlists/" + playlistId + "/tracks?client_id=YOUR_SOUNDCLOUD_CLIENT_ID&limit=20&linked_partitioning=1";
             
             try
             {
@@ -187,7 +186,7 @@ namespace BRINOFEN.Base.ViewModels
         /// </summary>
         public void Play(string id)
         {
-            var songUrl = GetPodcastDomain() + "/tracks/" + id + "/stream?client_id=YOUR_SOUNDCLOUD_CLIENT_ID";
+            var songUrl = PodcastDomain.Get(_contentRepository) + "/tracks/" + id + "/stream?client_id=YOUR_SOUNDCLOUD_CLIENT_ID";
             // Clears every flag first, so at most one item is marked current.
             foreach (var item in MediaPlayerItems)
             {
@@ -256,16 +255,6 @@ namespace BRINOFEN.Base.ViewModels
                 collections = null;
                 playlists = null;
             }
-        }
-
-        /// <summary>
-        /// The podcast service's address, from the stored setting; a missing setting or a blank
-        /// value both fall back to the built-in domain.
-        /// </summary>
-        private string GetPodcastDomain()
-        {
-            var settings = _contentRepository.GetSettingsForKey(podcastDomainKey);
-            return settings == null || string.IsNullOrWhiteSpace(settings.Value) ? "https://api.soundcloud.com" : settings.Value;
         }
 
         private void DoClosePage()
