@@ -70,7 +70,7 @@ namespace BRINOFEN.Base.ViewModels
 
             try
             {
-                var url = "https://api.soundcloud.com/users/20761437/playlists?client_id=YOUR_SOUNDCLOUD_CLIENT_ID&representation=compact";
+                var url = PodcastDomain.Get(_contentRepository) + "/users/20761437/playlists?client_id=YOUR_SOUNDCLOUD_CLIENT_ID&representation=compact";
                 var jsonResponse = await httpService.GenericGetJsonRequest(url, "");
                 // A null or non-array response throws here and falls through to the catch.
                 var list = JsonConvert.DeserializeObject<List<PlaylistInfo>>(jsonResponse);
