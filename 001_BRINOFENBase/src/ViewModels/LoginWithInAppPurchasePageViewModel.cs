@@ -2,6 +2,7 @@ using BRINOFEN.Base.Events;
 using BRINOFEN.Base.Models.Analytic;
 using BRINOFEN.Base.Models.Auth;
 using BRINOFEN.Base.Models.Interfaces;
+using BRINOFEN.Base.Models.Profile;
 using BRINOFEN.Base.Services;
 using BRINOFEN.Base.Services.Interfaces;
 using BRINOFEN.Base.ViewModels.MasterDetailRoot;
@@ -310,6 +311,7 @@ namespace BRINOFEN.Base.ViewModels
                 var user = new AppUser
                 {
                     Id = result.UserId,
+                    UserToken = result.UserToken,
                     IsAuthorized = result.Status == 1,
                     IsCurrentUser = true,
                     LastAuth = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fffffff"),

@@ -25,6 +25,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using BRINOFEN.Base.ViewModels.Auxiliary.User;
+using BRINOFEN.Base.ViewModels.Auxiliary.Cpd.ProfilePages;
+using BRINOFEN.Base.Views.Auxiliary.User;
+using BRINOFEN.Base.Views.Auxiliary.LoginPages;
+using BRINOFEN.Base.Views.Auxiliary.Cpd.ProfilePages;
 
 #endregion
 
@@ -132,6 +137,15 @@ namespace BrivoLin
             containerRegistry.RegisterForNavigation<MXMasterDetailPage>();
             containerRegistry.RegisterForNavigation<BaseNavigationPage, BaseNavigationPageViewModel>();
             containerRegistry.RegisterForNavigation<MasterCarousel, MasterCarouselViewModel>();
+            containerRegistry.RegisterForNavigation<LoginPage, SILoginPageViewModel>();
+            containerRegistry.RegisterForNavigation<GenericInfoPage, GenericInfoPageViewModel>();
+            containerRegistry.RegisterForNavigation<LoginWithInAppPurchasePage, LoginWithInAppPurchasePageViewModel>();
+            containerRegistry.RegisterForNavigation<ProfilePage, ProfilePageViewModel>();
+            containerRegistry.RegisterForNavigation<MemberCardPage, MemberCardPageViewModel>();
+            containerRegistry.RegisterForNavigation<CBBCLoginPage, CBBCLoginPageViewModel>();
+            containerRegistry.RegisterForNavigation<RAeSLoginPage, RAeSLoginPageViewModel>();
+            containerRegistry.RegisterForNavigation<VELVIVIKLoginPage, VELVIVIKLoginPageViewModel>();
+            containerRegistry.RegisterForNavigation<JalberexProfilePage, JalberexProfilePageViewModel>();
         }
 
         protected override void OnStart()

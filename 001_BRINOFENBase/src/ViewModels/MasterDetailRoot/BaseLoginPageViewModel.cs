@@ -139,8 +139,9 @@ namespace BRINOFEN.Base.ViewModels.MasterDetailRoot
         }
 
         /// <summary>
-        /// Returns null after showing an info page when offline or when either field is empty;
-        /// DoLogin treats null as "stop". Credentials are trimmed before they are sent.
+        /// Returns null after showing an info page when offline, when either field is empty or when
+        /// the server refuses the call; DoLogin treats null as "stop". Credentials are trimmed
+        /// before they are sent.
         /// </summary>
         internal async virtual Task<AuthResponse> DoLoginAsync()
         {
@@ -162,6 +163,10 @@ namespace BRINOFEN.Base.ViewModels.MasterDetailRoot
             AuthResponse authResponse = await authService.AuthenticateAndAuthorizeUser(CredentialOne.Trim(), CredentialTwo.Trim());
 
             CanLogin = true;
+            if (authResponse == null)
+            {
+                OnError(string.Empty);
+            }
 
             return authResponse;
         }

@@ -105,6 +105,7 @@ namespace BRINOFEN.Base.ViewModels.Auxiliary.LoginPages
                     var user = new AppUser
                     {
                         Id = authResponse.UserId,
+                        UserToken = authResponse.UserToken,
                         IsAuthorized = authResponse.Status == 1,
                         IsCurrentUser = true,
                         LastAuth = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fffffff"),

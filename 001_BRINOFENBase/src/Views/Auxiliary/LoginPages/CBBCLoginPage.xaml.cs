@@ -1,5 +1,4 @@
 using System;
-using BRINOFEN.Base.Extensions;
 using BRINOFEN.Base.ViewModels.Auxiliary.LoginPages;
 using Rg.Plugins.Popup.Extensions;
 using Microsoft.AppCenter.Crashes;

@@ -1,4 +1,3 @@
-using BRINOFEN.Base.Core.Extensions.ErrorManagement;
 using BRINOFEN.Base.ViewModels.Auxiliary.LoginPages;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;

@@ -1,6 +1,4 @@
 using System;
-using BRINOFEN.Base.Core.Extensions.ErrorManagement;
-using BRINOFEN.Base.Extensions;
 using BRINOFEN.Base.ViewModels.Auxiliary.LoginPages;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;

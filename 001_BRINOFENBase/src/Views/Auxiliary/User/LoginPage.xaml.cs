@@ -1,4 +1,3 @@
-using BRINOFEN.Base.Resources.Translations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BRINOFEN.Base.ViewModels.Auxiliary.User;
