@@ -449,7 +449,18 @@ namespace BRINOFEN.Base
         public string GetUserContentTimeStampForUserId(string userId) =>
             GetValue("SELECT MAX(UpdateDate) AS Value FROM UserContent WHERE UserId = ? COLLATE NOCASE", userId);
 
-        public int SaveUserContent(UserContent userContent) => WriteValue(userContent);
+        /// <summary>
+        /// A new record (no id yet) gets the next negative id, unsynced until the server numbers it;
+        /// the numbered copy that comes down replaces the unsynced one with its CpdGuid.
+        /// </summary>
+        public int SaveUserContent(UserContent userContent)
+        {
+            if (userContent.Id == null)
+                userContent.Id = (int.Parse(GetValue("SELECT MIN(IFNULL(MIN(CAST(Id AS INTEGER)), 0), 0) AS Value FROM UserContent")) - 1).ToString();
+            else if (!userContent.Id.StartsWith("-") && !string.IsNullOrEmpty(userContent.CpdGuid))
+                ExecuteScalarCommand("DELETE FROM UserContent WHERE CpdGuid = ? COLLATE NOCASE AND Id LIKE '-%'", userContent.CpdGuid);
+            return WriteValue(userContent);
+        }
 
         /// <summary>
         /// Marks the record deleted and stamps it, so the deletion is synced.

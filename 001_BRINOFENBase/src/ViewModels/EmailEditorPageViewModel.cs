@@ -1,7 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 
-using BRINOFEN.Base.Helpers;
 
 using Prism.Commands;
 using Prism.Navigation;

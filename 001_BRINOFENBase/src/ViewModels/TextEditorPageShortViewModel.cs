@@ -1,6 +1,5 @@
 using Prism.Commands;
 using Prism.Navigation;
-using BRINOFEN.Base.Constants;
 using Xamarin.Forms;
 using Prism.Services;
 using System;

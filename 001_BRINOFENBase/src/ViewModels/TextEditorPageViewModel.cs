@@ -1,4 +1,3 @@
-using BRINOFEN.Base.Services.Analytics;
 using BRINOFEN.Base.Services.Interfaces;
 using BRINOFEN.Base.Models.Analytic;
 using BRINOFEN.Base.ViewModels.MasterDetailRoot;

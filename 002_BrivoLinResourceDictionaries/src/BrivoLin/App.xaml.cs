@@ -14,6 +14,8 @@ using BRINOFEN.Base.CustomRenderers;
 using BRINOFEN.Base.ViewModels;
 using BRINOFEN.Base.Views;
 using BRINOFEN.Base.Views.MasterDetailRoot;
+using BRINOFEN.Base.ViewModels.Auxiliary.Cpd;
+using BRINOFEN.Base.Views.Auxiliary.Cpd;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
@@ -132,6 +134,14 @@ namespace BrivoLin
             containerRegistry.RegisterForNavigation<MXMasterDetailPage>();
             containerRegistry.RegisterForNavigation<BaseNavigationPage, BaseNavigationPageViewModel>();
             containerRegistry.RegisterForNavigation<MasterCarousel, MasterCarouselViewModel>();
+            containerRegistry.RegisterForNavigation<GenericFormPage, GenericFormPageViewModel>();
+            containerRegistry.RegisterForNavigation<SelectListPage, SelectListPageViewModel>();
+            containerRegistry.RegisterForNavigation<TextEditorPage, TextEditorPageViewModel>();
+            containerRegistry.RegisterForNavigation<TextEditorPageShort, TextEditorPageShortViewModel>();
+            containerRegistry.RegisterForNavigation<EmailEditorPage, EmailEditorPageViewModel>();
+            containerRegistry.RegisterForNavigation<CpdOptionsPage, CpdOptionsPageViewModel>();
+            containerRegistry.RegisterForNavigation<McqPage, McqPageViewModel>();
+            containerRegistry.RegisterForNavigation<McqResultPage, McqResultPageViewModel>();
         }
 
         protected override void OnStart()

@@ -1,0 +1,14 @@
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms.Xaml;
+
+namespace BRINOFEN.Base.Views.Auxiliary.Cpd
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CpdOptionsPage : PopupPage
+    {
+        public CpdOptionsPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
