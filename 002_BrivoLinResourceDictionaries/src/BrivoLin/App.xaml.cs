@@ -14,6 +14,8 @@ using BRINOFEN.Base.CustomRenderers;
 using BRINOFEN.Base.ViewModels;
 using BRINOFEN.Base.Views;
 using BRINOFEN.Base.Views.MasterDetailRoot;
+using BRINOFEN.Base.ViewModels.Auxiliary.Cpd;
+using BRINOFEN.Base.Views.Auxiliary.Cpd;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
@@ -152,6 +154,14 @@ namespace BrivoLin
             containerRegistry.RegisterForNavigation<RAeSLoginPage, RAeSLoginPageViewModel>();
             containerRegistry.RegisterForNavigation<VELVIVIKLoginPage, VELVIVIKLoginPageViewModel>();
             containerRegistry.RegisterForNavigation<JalberexProfilePage, JalberexProfilePageViewModel>();
+            containerRegistry.RegisterForNavigation<GenericFormPage, GenericFormPageViewModel>();
+            containerRegistry.RegisterForNavigation<SelectListPage, SelectListPageViewModel>();
+            containerRegistry.RegisterForNavigation<TextEditorPage, TextEditorPageViewModel>();
+            containerRegistry.RegisterForNavigation<TextEditorPageShort, TextEditorPageShortViewModel>();
+            containerRegistry.RegisterForNavigation<EmailEditorPage, EmailEditorPageViewModel>();
+            containerRegistry.RegisterForNavigation<CpdOptionsPage, CpdOptionsPageViewModel>();
+            containerRegistry.RegisterForNavigation<McqPage, McqPageViewModel>();
+            containerRegistry.RegisterForNavigation<McqResultPage, McqResultPageViewModel>();
         }
 
         protected override void OnStart()
