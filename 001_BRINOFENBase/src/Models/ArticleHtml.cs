@@ -1,5 +1,10 @@
+using System;
+using BRINOFEN.Base.CustomRenderers;
+using BRINOFEN.Base.Events;
+using BRINOFEN.Base.Messages;
 using Prism.Events;
 using SQLite;
+using Xamarin.Forms;
 
 namespace BRINOFEN.Base.Models
 {
@@ -12,6 +17,7 @@ namespace BRINOFEN.Base.Models
     {
         private readonly IEventAggregator _eventAggregator;
         private readonly IFileAccessService _fileAccessService;
+        private double _lastScrollY;
 
         public ArticleHtml()
         {
@@ -40,5 +46,65 @@ namespace BRINOFEN.Base.Models
         /// The article body.
         /// </summary>
         public string Html { get; set; }
+
+        /// <summary>
+        /// Reads the stored row (so IsFreeContent is known once the page is built) and shows its HTML,
+        /// with the downloaded images as the base folder. Scrolling down hides the carousel's bar and
+        /// scrolling up shows it again (the "ScrollMessage" the carousel page listens to).
+        /// </summary>
+        public override View LoadSelf()
+        {
+            var stored = MXRepo.Repository.GetObject<ArticleHtml>(Id);
+            if (stored != null)
+            {
+                Name = stored.Name;
+                Summary = stored.Summary;
+                ImageId = stored.ImageId;
+                PublishedDate = stored.PublishedDate;
+                WebLink = stored.WebLink;
+                Html = stored.Html;
+                IsFreeContent = stored.IsFreeContent;
+            }
+
+            var webView = new MXWebView
+            {
+                OverrideUrls = true,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Source = new HtmlWebViewSource { Html = Html, BaseUrl = "file://" + _fileAccessService?.GetLocalFilePath("Images") + "/" }
+            };
+            webView.LinkClicked += OnLinkClicked;
+
+            var scrollView = new ScrollView { Content = webView };
+            scrollView.Scrolled += (sender, e) =>
+            {
+                MessagingCenter.Send(this, "ScrollMessage", e.ScrollY <= 0 || e.ScrollY < _lastScrollY);
+                _lastScrollY = e.ScrollY;
+            };
+            return scrollView;
+        }
+
+        /// <summary>
+        /// Routes a link of MXConstants.SPECIAL_BEHAVIOR_LINKS to its subscribers. Reference, gallery and
+        /// video links carry their value after the marker ("localReference_r1", "imageGalleryHref=img-1",
+        /// "videoLink=https://…"), so they are told apart before the plain web links.
+        /// </summary>
+        private void OnLinkClicked(LinkClickedEventArgs args)
+        {
+            var link = args.Link;
+            if (link.Contains("localReference_"))
+                _eventAggregator.GetEvent<LoadReferenceEvent>().Publish(new LoadReferenceMessage { ArticleId = Id, ReferenceId = ValueAfter(link, "localReference_") });
+            else if (link.Contains("imageGalleryHref"))
+                _eventAggregator.GetEvent<OpenImageGalleryEvent>().Publish(new ImageGalleryArticleAndSelectedImageIdsMessage { ArticleId = Id, SelectedImageId = ValueAfter(link, "imageGalleryHref") });
+            else if (link.Contains("videoLink"))
+                _eventAggregator.GetEvent<OpenVideoPlayerPageEvent>().Publish(ValueAfter(link, "videoLink"));
+            else if (link.StartsWith("mailto:"))
+                Device.OpenUri(new Uri(link));
+            else if (link.Contains(".pdf"))
+                _eventAggregator.GetEvent<OpenExternalContentInNativeBrowserEvent>().Publish(link);
+            else
+                _eventAggregator.GetEvent<LoadExternalWebContentEvent>().Publish(link);
+        }
+
+        private static string ValueAfter(string link, string marker) => link.Substring(link.IndexOf(marker) + marker.Length).TrimStart('=', '_');
     }
 }

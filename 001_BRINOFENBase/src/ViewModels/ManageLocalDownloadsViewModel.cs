@@ -9,9 +9,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using BRINOFEN.Base.ViewModels.MasterDetailRoot;
-using BRINOFEN.Base.Extensions;
 using Prism.Commands;
-using BRINOFEN.Base.Dependency;
 
 namespace BRINOFEN.Base.ViewModels
 {
@@ -113,7 +111,7 @@ namespace BRINOFEN.Base.ViewModels
         {
             // This class only reads the app-wide flag. A missing key counts as no delete in
             // progress.
-            if (App.Current.Properties.ContainsKey("IsDeletingInProgress") && (bool)App.Current.Properties["IsDeletingInProgress"])
+            if (Xamarin.Forms.Application.Current.Properties.ContainsKey("IsDeletingInProgress") && (bool)Xamarin.Forms.Application.Current.Properties["IsDeletingInProgress"])
             {
                 await _dialogService.DisplayAlertAsync("Delete", "Please wait for the current delete to finish", "OK");
                 return;

@@ -14,8 +14,8 @@ using Xamarin.Forms;
 namespace BRINOFEN.Base.ViewModels
 {
     /// <summary>
-    /// Shows one article found by search. It turns that article's external-content, video and
-    /// browser events into navigation.
+    /// Shows one article found by search. It turns that article's external-content, video, gallery
+    /// and browser events into navigation.
     /// </summary>
     public class SearchResultDisplayPageViewModel: BaseViewModel, INavigationAware
     {
@@ -74,6 +74,7 @@ namespace BRINOFEN.Base.ViewModels
             _eventAggregator.GetEvent<LoadExternalWebContentEvent>().Subscribe(LoadExternalWebContent);
             _eventAggregator.GetEvent<OpenVideoPlayerPageEvent>().Subscribe(OpenVideoPlayer);
             _eventAggregator.GetEvent<OpenExternalContentInNativeBrowserEvent>().Subscribe(OpenExternalContentInNativeBrowser);
+            _eventAggregator.GetEvent<OpenImageGalleryEvent>().Subscribe(OpenImageGallery);
         }
         #endregion
         #region Subscribe Functions

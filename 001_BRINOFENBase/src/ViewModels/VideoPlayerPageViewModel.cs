@@ -8,7 +8,7 @@ using Prism.Mvvm;
 
 namespace BRINOFEN.Base.ViewModels
 {
-    public class VideoPlayerPageViewModel : BindableBase, INavigationAware
+    public class VideoPlayerPageViewModel : BindableBase, INavigationAware, IInitialize
     {
         private readonly INavigationService _navigationService;
         private readonly IDeviceInfo _deviceInfo;

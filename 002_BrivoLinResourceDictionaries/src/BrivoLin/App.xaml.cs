@@ -14,6 +14,9 @@ using BRINOFEN.Base.CustomRenderers;
 using BRINOFEN.Base.ViewModels;
 using BRINOFEN.Base.Views;
 using BRINOFEN.Base.Views.MasterDetailRoot;
+using BRINOFEN.Base.Views.Web;
+using BRINOFEN.Base.ViewModels.Web;
+using BRINOFEN.Base.Views.Auxiliary.User;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
@@ -132,6 +135,15 @@ namespace BrivoLin
             containerRegistry.RegisterForNavigation<MXMasterDetailPage>();
             containerRegistry.RegisterForNavigation<BaseNavigationPage, BaseNavigationPageViewModel>();
             containerRegistry.RegisterForNavigation<MasterCarousel, MasterCarouselViewModel>();
+            containerRegistry.RegisterForNavigation<GalleryPage, GalleryPageViewModel>();
+            containerRegistry.RegisterForNavigation<VideoPlayerPage, VideoPlayerPageViewModel>();
+            containerRegistry.RegisterForNavigation<ExternalWebContentPage, ExternalWebContentPageViewModel>();
+            containerRegistry.RegisterForNavigation<ViewReferencePopupPage, ViewReferencePopupPageViewModel>();
+            containerRegistry.RegisterForNavigation<RateAppPopupPage, RateAppPopupPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchPage, SearchPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchResultDisplayPage, SearchResultDisplayPageViewModel>();
+            containerRegistry.RegisterForNavigation<ManageLocalDownloads, ManageLocalDownloadsViewModel>();
+            containerRegistry.RegisterForNavigation<LoginPage>();
         }
 
         protected override void OnStart()

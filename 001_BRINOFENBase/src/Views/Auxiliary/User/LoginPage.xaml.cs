@@ -1,7 +1,5 @@
-using BRINOFEN.Base.Resources.Translations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BRINOFEN.Base.ViewModels.Auxiliary.User;
 
 namespace BRINOFEN.Base.Views.Auxiliary.User
 {

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace BRINOFEN.Base.Views
+{
+    public partial class RateAppPopupPage : ContentPage
+    {
+        public RateAppPopupPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
