@@ -16,6 +16,9 @@ using BRINOFEN.Base.Views;
 using BRINOFEN.Base.Views.MasterDetailRoot;
 using BRINOFEN.Base.ViewModels.Auxiliary.Cpd;
 using BRINOFEN.Base.Views.Auxiliary.Cpd;
+using BRINOFEN.Base.Views.Web;
+using BRINOFEN.Base.ViewModels.Web;
+using BRINOFEN.Base.Views.Auxiliary.User;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
@@ -162,6 +165,14 @@ namespace BrivoLin
             containerRegistry.RegisterForNavigation<CpdOptionsPage, CpdOptionsPageViewModel>();
             containerRegistry.RegisterForNavigation<McqPage, McqPageViewModel>();
             containerRegistry.RegisterForNavigation<McqResultPage, McqResultPageViewModel>();
+            containerRegistry.RegisterForNavigation<GalleryPage, GalleryPageViewModel>();
+            containerRegistry.RegisterForNavigation<VideoPlayerPage, VideoPlayerPageViewModel>();
+            containerRegistry.RegisterForNavigation<ExternalWebContentPage, ExternalWebContentPageViewModel>();
+            containerRegistry.RegisterForNavigation<ViewReferencePopupPage, ViewReferencePopupPageViewModel>();
+            containerRegistry.RegisterForNavigation<RateAppPopupPage, RateAppPopupPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchPage, SearchPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchResultDisplayPage, SearchResultDisplayPageViewModel>();
+            containerRegistry.RegisterForNavigation<ManageLocalDownloads, ManageLocalDownloadsViewModel>();
         }
 
         protected override void OnStart()
