@@ -1,6 +1,6 @@
 // Stand-in for Android.Content.Context / ContextWrapper (Mono.Android): the base of the app, activities and services,
 // and their view of the device: the app's assets and manifest in its install dir, its files dir in the device's
-// storage (both set on Android.App.Application), its resources and the system services.
+// storage (both set on Android.App.Application), its resources and theme and the system services.
 using System.IO;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -18,6 +18,12 @@ namespace Android.Content
         public Resources Resources => resources;
         public PackageManager PackageManager => packageManager;
         public string PackageName => PackageManager.Installed(Android.App.Application.InstallDir).PackageName;
+        public Resources.Theme Theme => new Resources.Theme(ThemeStyle);
+
+        // The theme's style ("@style/Name"): the manifest's <application android:theme>, for an activity its own.
+        internal virtual string ThemeStyle =>
+            (string)System.Xml.Linq.XDocument.Load(Path.Combine(Android.App.Application.InstallDir, "AndroidManifest.xml")).Root
+                .Element("application")?.Attribute((System.Xml.Linq.XNamespace)"http://schemas.android.com/apk/res/android" + "theme");
 
         // <storage dir>/files, created when missing, as Android's getFilesDir() does.
         public Java.IO.File FilesDir => new Java.IO.File(Directory.CreateDirectory(Path.Combine(Android.App.Application.StorageDir, "files")).FullName);

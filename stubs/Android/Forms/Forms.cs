@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Forms.Platform.Android.Forms (Forms.Init): the Forms platform of this device. It serves Device.*
-// on a main loop, registers [assembly: Dependency]/[assembly: ExportRenderer] types, enables shown pages and answers
+// on a main loop, registers [assembly: Dependency]/[assembly: ExportRenderer] types, enables shown pages, gives each
+// element of a shown page that has an exported renderer its renderer (Platform.GetRenderer), and answers
 // page alerts. The console is the device's screen: each page shown and each alert is written to it, and kept for tests.
 using System;
 using System.Collections.Generic;
@@ -30,8 +31,12 @@ namespace Xamarin.Forms.Platform.Android
         // The user's answer to an alert; unset, the user taps the cancel button (false). Action sheets are cancelled.
         public static Func<AlertArguments, bool> AlertResponder { get; set; }
 
+        // The activity the app runs in, the context of the renderers.
+        internal static Context Context { get; private set; }
+
         public static void Init(Context activity, Bundle bundle)
         {
+            Context = activity;
             loop?.Close();
             loop = new MainLoop();
             SynchronizationContext.SetSynchronizationContext(loop);
@@ -130,7 +135,16 @@ namespace Xamarin.Forms.Platform.Android
         static void Enable(Element element)
         {
             lock (hooked) if (!hooked.Add(element)) return;
-            if (element is VisualElement visual) visual.IsPlatformEnabled = true;
+            if (element is VisualElement visual)
+            {
+                visual.IsPlatformEnabled = true;
+                var renderer = Platform.Create(visual, Context);
+                if (renderer != null)
+                {
+                    Platform.SetRenderer(visual, renderer);
+                    renderer.ViewGroup.DispatchAttachedToWindow();
+                }
+            }
             if (element is Page page)
             {
                 page.PropertyChanged += (s, e) =>

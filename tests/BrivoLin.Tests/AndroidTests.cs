@@ -1,0 +1,130 @@
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.Graphics.Drawables;
+using Android.Widget;
+using AndroidX.RecyclerView.Widget;
+using BRINOFEN.Base;
+using BRINOFEN.Base.CustomRenderers;
+using BRINOFEN.Base.Events;
+using BRINOFEN.Base.Messages;
+using BRINOFEN.Base.Models.Profile;
+using BRINOFEN.Base.Views;
+using BrivoLin.Droid;
+using Firebase.Messaging;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Unity;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+using Button = Xamarin.Forms.Button;
+using Color = Xamarin.Forms.Color;
+using CollectionView = BRINOFEN.Base.CustomRenderers.CollectionView;
+
+namespace BrivoLin.Tests
+{
+    public class AndroidTests
+    {
+        // The native view of the view's renderer.
+        static T Native<T>(View view) where T : Android.Views.View
+        {
+            var renderer = Platform.GetRenderer(view);
+            return (T)renderer.GetType().GetProperty("Control").GetValue(renderer);
+        }
+
+        // Starts the app to its home page, then shows a page of the views over it.
+        static void Show(params View[] views)
+        {
+            new TestDevice().Start();
+            TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel);
+            var layout = new StackLayout();
+            foreach (var view in views) layout.Children.Add(view);
+            Xamarin.Forms.Application.Current.MainPage.Navigation.PushModalAsync(new ContentPage { Content = layout });
+            TestDevice.RunUntil(() => views.All(v => Platform.GetRenderer(v) != null));
+        }
+
+        [Fact]
+        public void WebViewWithOverrideUrlsHandsSpecialLinksToItsPageAndLoadsOthers()
+        {
+            var overriding = new MXWebView { OverrideUrls = true, Source = "file:///android_asset/terms.html" };
+            var plain = new MXWebView { Source = "file:///android_asset/help.html" };
+            string clicked = null;
+            overriding.LinkClicked += e => clicked = e.Link;
+            Show(overriding, plain);
+            var web = Native<Android.Webkit.WebView>(overriding);
+            Assert.Equal("file:///android_asset/terms.html", web.Url);
+            Assert.True(web.Settings.JavaScriptEnabled && web.Settings.DomStorageEnabled);
+
+            web.ClickLink("https://forms.zohopublic.com/members/feedback");
+            Assert.Equal("https://forms.zohopublic.com/members/feedback", clicked);
+            Assert.Equal("file:///android_asset/terms.html", web.Url);
+            web.ClickLink("file:///android_asset/privacy.html");
+            Assert.Equal("file:///android_asset/privacy.html", web.Url);
+
+            Native<Android.Webkit.WebView>(plain).ClickLink("https://members.example/");
+            Assert.Equal("https://members.example/", Native<Android.Webkit.WebView>(plain).Url);
+        }
+
+        [Fact]
+        public void CollectionGridSizesCellsFromTheScreenAndATapReachesTheWidget()
+        {
+            new TestDevice().Start();
+            TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel);
+            // A member logged in, so the tapped issue may open.
+            MXRepo.Repository.InsertUserInfo(new AppUser { Id = "member", IsAuthorized = true, IsCurrentUser = true, LastAuth = "2024-06-02 00:00:00.0000000" });
+            ContentNavigationMessage opened = null;
+            ((PrismApplication)Xamarin.Forms.Application.Current).Container.Resolve<IEventAggregator>().GetEvent<ContentMenuNavigationEvent>().Subscribe(m => opened = m);
+            var grid = Forms.CurrentPage.Descendants().OfType<CollectionView>().Single();
+            var cells = Native<RecyclerView>(grid);
+            ImageView Image(int cell) => cells.GetChildAt(cell).FindViewById<FFImageLoading.Views.ImageViewAsync>(Resource.Id.collectionImage);
+
+            // 1080 px at 2.625 px a dp, 2 columns: (1080 - 22) / 2 * 0.9 = 476 wide, 357 high at aspect 0.75.
+            Assert.Equal(357, Image(0).LayoutParameters.Height);
+            Assert.Equal("Summer 2024", cells.GetChildAt(0).FindViewById<TextView>(Resource.Id.collectionName).Text);
+            grid.ColumnsCount = 3;
+            Assert.Equal(238, Image(1).LayoutParameters.Height);
+
+            cells.GetChildAt(1).PerformClick();
+            TestDevice.RunUntil(() => opened != null);
+            Assert.Equal(("3f2b8c1e-6a4d-4e8b-9c2f-1a7d5e9b0c41", "Spring 2024"), (opened.NodeId, opened.NodeTitle));
+        }
+
+        [Fact]
+        public void EntryButtonAndLabelRenderersStyleTheirNativeViews()
+        {
+            var entry = new EntryNoUnderline { HintTextColor = Color.Red, IsPassword = true };
+            var rounded = new RoundedCornerButton { Text = "Go home" };
+            var button = new Button { BackgroundColor = Color.Blue };
+            var label = new ConstrainedLabel { MaxLines = 2 };
+            Show(entry, rounded, button, label);
+
+            var field = Native<FormsEditText>(entry);
+            Assert.Equal(unchecked((int)0xFFFF0000), field.CurrentHintTextColor);
+            Assert.Equal(Android.Graphics.Color.Transparent, ((GradientDrawable)field.Background).Color);
+            Assert.Equal((7, 20), (field.PaddingLeft, field.PaddingTop));
+            Assert.Equal("Fonts/OpenSans-Light.ttf", field.Typeface.Asset);
+            Assert.Equal(20 * 2.625f, ((GradientDrawable)Native<Android.Widget.Button>(rounded).Background).CornerRadius);
+            Assert.False(Native<Android.Widget.Button>(rounded).IsAllCaps);
+            Assert.Equal(unchecked((int)0xFF0000FF), ((ColorDrawable)Native<Android.Widget.Button>(button).Background).Color);
+            Assert.Equal(2, Native<TextView>(label).MaxLines);
+
+            button.BackgroundColor = Color.Green;
+            Assert.Equal(unchecked((int)0xFF008000), ((ColorDrawable)Native<Android.Widget.Button>(button).Background).Color);
+        }
+
+        [Fact]
+        public void PushMessageShowsANotificationThatOpensTheAppWithItsData()
+        {
+            new TestDevice().Start();
+
+            FirebaseMessagingService.Deliver(new RemoteMessage("members-news", new RemoteMessage.Notification("New issue", "Summer 2024 is out"),
+                new Dictionary<string, string> { ["nodeId"] = "8d4e1f7a-2b3c-4d5e-a6f7-9b0c1d2e3f45" }));
+
+            var shown = NotificationManager.FromContext(Android.App.Application.Context).ActiveNotifications[0];
+            Assert.Equal(("New issue", "Summer 2024 is out", Resource.Drawable.firebase_icon, true), (shown.Title, shown.Text, shown.SmallIcon, shown.AutoCancel));
+            Assert.Equal(typeof(MainActivity), shown.ContentIntent.Intent.Component);
+            Assert.Equal("8d4e1f7a-2b3c-4d5e-a6f7-9b0c1d2e3f45", shown.ContentIntent.Intent.GetStringExtra("nodeId"));
+        }
+    }
+}
