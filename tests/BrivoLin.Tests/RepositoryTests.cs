@@ -206,13 +206,13 @@ namespace BrivoLin.Tests
             Assert.Equal(("My note", note.CpdGuid), (saved.Name, Repo.GetUserContentForId(saved.Id).CpdGuid));
             Assert.Equal(note.UpdateDate, Repo.GetUserContentTimeStampForUserId("u-notes"));
 
-            // A member's unsynced records get negative ids, one below the lowest.
+            // Unsynced records get negative ids, one below the lowest: the note is -1, the member's records follow.
             var members = new VALMEMEXUserDataManager(Repo, App.Container.Resolve<IEventAggregator>(), App.Container.Resolve<IErrorLog>());
             members.SaveUserContent(Record(Corner, FormType.MCQ, "Quiz"));
             TestDevice.RunUntil(() => Repo.GetUserContentForArticleId(Corner, "u-notes").Count == 1);
             members.SaveUserContent(Record(Corner, FormType.MCQ, "Quiz again"));
             TestDevice.RunUntil(() => Repo.GetUserContentForArticleId(Corner, "u-notes").Count == 2);
-            Assert.Equal(new[] { "-1", "-2" }, Run(Repo.GetAllUnsyncedNewUserContnetRecords("u-notes")).Select(c => c.Id).OrderBy(i => i));
+            Assert.Equal(new[] { "-1", "-2", "-3" }, Run(Repo.GetAllUnsyncedNewUserContnetRecords("u-notes")).Select(c => c.Id).OrderBy(i => i));
 
             Repo.MarkDeletedUserContent(saved.Id);
             Assert.Empty(Repo.GetUserContentForArticleId(Welcome, "u-notes"));
@@ -255,7 +255,7 @@ namespace BrivoLin.Tests
             Assert.Null(Repo.GetUserForUserId("missing"));
             Assert.Null(Repo.GetUserContentForId("missing"));
             Assert.Null(Repo.GetQuestionForId("missing"));
-            Assert.Null(Repo.GetFormForType(FormType.PeerDiscussion));
+            Assert.Null(Repo.GetFormForType(FormType.Formal));
             Assert.Null(Repo.GetTestForArticleId(Corner));
         }
 
