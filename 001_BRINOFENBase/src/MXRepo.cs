@@ -77,12 +77,12 @@ namespace BRINOFEN.Base
             return queryObject;
         }
 
-        public List<T> GetQuery<T>(string query) where T : IContentNode, new()
+        public List<T> GetQuery<T>(string query, params object[] args) where T : IContentNode, new()
         {
             List<T> queryResult;
             try
             {
-                queryResult = conn.Query<T>(query);
+                queryResult = conn.Query<T>(query, args);
             }
             catch (Exception e)
             {
@@ -92,21 +92,6 @@ namespace BRINOFEN.Base
             }
 
             return queryResult;
-        }
-
-        /// <summary>
-        /// The same query with its values bound to the ? placeholders.
-        /// </summary>
-        public List<T> GetQuery<T>(string query, params object[] args) where T : IContentNode, new()
-        {
-            try
-            {
-                return conn.Query<T>(query, args);
-            }
-            catch (Exception e)
-            {
-                return null;
-            }
         }
 
         /// <summary>
@@ -189,11 +174,11 @@ namespace BRINOFEN.Base
             }
         }
 
-        public Boolean ExecuteScalarCommand(string command)
+        public Boolean ExecuteScalarCommand(string command, params object[] args)
         {
             try
             {
-                conn.Execute(command);
+                conn.Execute(command, args);
                 return true;
             }
             catch(Exception e)
@@ -202,21 +187,6 @@ namespace BRINOFEN.Base
             }
         }
 
-        /// <summary>
-        /// The same command with its values bound to the ? placeholders.
-        /// </summary>
-        public Boolean ExecuteScalarCommand(string command, params object[] args)
-        {
-            try
-            {
-                conn.Execute(command, args);
-                return true;
-            }
-            catch (Exception e)
-            {
-                return false;
-            }
-        }
     }
 
     /// <summary>
@@ -259,12 +229,12 @@ namespace BRINOFEN.Base
             return destinationDbPath;
         }
         
-        public async System.Threading.Tasks.Task<List<T>> GetQueryAsync<T>(string query) where T : IContentNode, new()
+        public async System.Threading.Tasks.Task<List<T>> GetQueryAsync<T>(string query, params object[] args) where T : IContentNode, new()
         {
             List<T> queryResult;
             try
             {
-                queryResult = await conn.QueryAsync<T>(query);
+                queryResult = await conn.QueryAsync<T>(query, args);
             }
             catch (Exception e)
             {
@@ -274,38 +244,6 @@ namespace BRINOFEN.Base
             return queryResult;
         }
 
-        public async System.Threading.Tasks.Task<List<T>> GetQueryAsync<T>(string query, params object[] args) where T : IContentNode, new()
-        {
-            try
-            {
-                return await conn.QueryAsync<T>(query, args);
-            }
-            catch (Exception e)
-            {
-                return null;
-            }
-        }
-
-        public async System.Threading.Tasks.Task<Boolean> ExecuteScalarCommand(string command)
-        {
-            try
-            {
-                await conn.ExecuteAsync(command);
-                return true;
-            }
-            catch (Exception e)
-            {
-                // Same logging as WriteValue, under the 'UpdateError' key.
-                var sqlLog =
-                    "INSERT OR REPLACE INTO Settings ([Key], [Value]) VALUES('UpdateError', ?)";
-                await conn.ExecuteAsync(sqlLog, e.Message);
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// The same command with its values bound to the ? placeholders, logged the same way.
-        /// </summary>
         public async System.Threading.Tasks.Task<Boolean> ExecuteScalarCommand(string command, params object[] args)
         {
             try
@@ -315,6 +253,7 @@ namespace BRINOFEN.Base
             }
             catch (Exception e)
             {
+                // Same logging as WriteValue, under the 'UpdateError' key.
                 var sqlLog =
                     "INSERT OR REPLACE INTO Settings ([Key], [Value]) VALUES('UpdateError', ?)";
                 await conn.ExecuteAsync(sqlLog, e.Message);
