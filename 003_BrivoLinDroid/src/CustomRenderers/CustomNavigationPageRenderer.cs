@@ -2,11 +2,11 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using BrivoLin.Droid.CustomRenderers;
 
+[assembly: ExportRenderer(typeof(NavigationPage), typeof(CustomNavigationPageRenderer))]
 namespace BrivoLin.Droid.CustomRenderers
 {
     /// <summary>
-    /// Without an ExportRenderer attribute here, Forms picks this renderer only if something
-    /// registers it.
+    /// Renders every NavigationPage, the app's BaseNavigationPage among them.
     /// </summary>
     class CustomNavigationPageRenderer : NavigationRenderer
     {
