@@ -338,14 +338,15 @@ namespace BRINOFEN.Base
             asyncRepository.GetQueryAsync<Folder>("SELECT * FROM Folder WHERE IsMasterFolder = 1 AND IsDownloaded = 1");
 
         /// <summary>
-        /// The folders directly under the root folder: the publications, or the issues when the app
-        /// has one publication.
+        /// The folders at the top of the content tree, which no Structure row lists as a child: the
+        /// root folder alone when the app has one publication (the menu's "ALL ISSUES" is this root,
+        /// and its children are the issues).
         /// </summary>
         public async Task<List<string>> GetMultipleRootNodeIdsAsync()
         {
-            var nodes = await asyncRepository.GetQueryAsync<Structure>("SELECT * FROM Structure s WHERE s.TableName = 'Folder' AND NOT EXISTS " +
-                "(SELECT 1 FROM Structure p WHERE p.NodeId = s.ParentId COLLATE NOCASE)" + CHILD_ORDER);
-            return nodes?.Select(s => s.NodeId).ToList() ?? new List<string>();
+            var nodes = await asyncRepository.GetQueryAsync<Folder>("SELECT f.* FROM Folder f WHERE NOT EXISTS " +
+                "(SELECT 1 FROM Structure s WHERE s.NodeId = f.Id COLLATE NOCASE) ORDER BY f.rowid");
+            return nodes?.Select(f => f.Id).ToList() ?? new List<string>();
         }
 
         #endregion

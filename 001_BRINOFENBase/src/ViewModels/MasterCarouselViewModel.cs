@@ -629,6 +629,7 @@ namespace BRINOFEN.Base.ViewModels
         public async void GoToRoot()
         {
             LoadCarousel(MXConstants.ROOT_NODE);
+            Title = (string)Application.Current.Resources["AppName"];
             _eventAggregator.GetEvent<MenuResetEvent>().Publish(false);
         }
 
