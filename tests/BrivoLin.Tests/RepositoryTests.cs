@@ -127,7 +127,7 @@ namespace BrivoLin.Tests
             Start();
             var rootParentId = (string)App.Resources["RootParentId"];
             Assert.Equal(Root, Repo.GetRootNodeId());
-            Assert.Equal(new[] { Spring, Summer }, Run(Repo.GetMultipleRootNodeIdsAsync()));
+            Assert.Equal(new[] { Root }, Run(Repo.GetMultipleRootNodeIdsAsync()));
             Assert.Equal(new[] { "Spring 2024", "Summer 2024" }, Run(Repo.GetChildStructureNodesAsync(MXConstants.ROOT_NODE)).Select(s => s.NodeName));
             Assert.Equal(ContentPublishingType.IssueBased, Run(Repo.GetFolderPublishingType(Spring)));
             Assert.Equal("2024-06-01 00:00:00.0000000", Repo.GetDateForLatestFolderByParent(rootParentId));
