@@ -149,7 +149,6 @@ namespace BrivoLin.Tests
         {
             StartAtHome();
             Login();
-            Application.Current.Properties["TextSize"] = "font-regular";
 
             Container.Resolve<SettingsPageViewModel>().Logout.Execute();
 
@@ -166,7 +165,6 @@ namespace BrivoLin.Tests
             page.PurchaseSubscription.Execute();
             AssertInfoPageAndClose("", "We could not reach the server to check your account. Please check your connection or try again later.");
             page.RestoreSubscription.Execute();
-            Application.Current.Properties["TextSize"] = "font-regular";
             Container.Resolve<SettingsPageViewModel>().RestoreSubscription.Execute();
 
             Assert.Null(User);
