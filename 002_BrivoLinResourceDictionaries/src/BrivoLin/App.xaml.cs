@@ -32,7 +32,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BRINOFEN.Base.ViewModels.Auxiliary.User;
 using BRINOFEN.Base.ViewModels.Auxiliary.Cpd.ProfilePages;
-using BRINOFEN.Base.Views.Auxiliary.User;
 using BRINOFEN.Base.Views.Auxiliary.LoginPages;
 using BRINOFEN.Base.Views.Auxiliary.Cpd.ProfilePages;
 
