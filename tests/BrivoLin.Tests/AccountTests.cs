@@ -78,6 +78,15 @@ namespace BrivoLin.Tests
             TestDevice.RunUntil(() => !(Forms.CurrentPage is GenericInfoPage));
         }
 
+        static IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+
+        // A tap on a label of the home page's controls widget.
+        static void TapControl(string text)
+        {
+            var tap = (TapGestureRecognizer)Tree(Forms.CurrentPage).OfType<Label>().Single(l => l.Text == text).GestureRecognizers.Single();
+            tap.Command.Execute(tap.CommandParameter);
+        }
+
         static IEnumerable<string> Texts(Element element) =>
             (element is Label label ? new[] { label.Text } : new string[0]).Concat(((IElementController)element).LogicalChildren.SelectMany(Texts));
 
@@ -196,17 +205,13 @@ namespace BrivoLin.Tests
             Login();
             ((App)Application.Current).UserDataManager.SyncUserData();
             TestDevice.RunUntil(() => User.Name != null && User.PermissionList == "JDW_JIDR_JNI_JIR_JAR");
-            var controls = Activator.CreateInstance(typeof(Repository).Assembly.GetType("BRINOFEN.Base.Models.ControlsWidget"), Container.Resolve<IEventAggregator>(),
-                MXRepo.Repository, Container.Resolve<StringsManager>(), Container.Resolve<INavigationService>(), Container.Resolve<IPageDialogService>(), Container.Resolve<IErrorLog>());
-            var open = (DelegateCommand<string>)controls.GetType().GetProperty("ChildItemSelected").GetValue(controls);
-
-            open.Execute("cpd");
+            TapControl("My profile");
             TestDevice.RunUntil(() => Forms.CurrentPage is ProfilePage);
             Assert.Superset(new HashSet<string> { "Alex Member", "member@members.example", "Membership number: 100234" }, Texts(Forms.CurrentPage).ToHashSet());
             ((ProfilePageViewModel)Forms.CurrentPage.BindingContext).ClosePage.Execute();
             TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel);
 
-            open.Execute("membershipcard");
+            TapControl("Member card");
             TestDevice.RunUntil(() => Forms.CurrentPage is MemberCardPage);
             Assert.Equal("Alex Member|Member: 6b1f0c2a-3d4e-4f5a-8b6c-7d8e9f0a1b21|Member|JDW|JIDR|JNI|JIR|JAR", string.Join("|", Texts(Forms.CurrentPage)));
         }

@@ -47,7 +47,8 @@ namespace BrivoLin.Tests
             Assert.Collection(HomeWidgets(),
                 hero => Assert.Contains("Summer 2024", Texts(hero)),
                 folders => Assert.Equal(new[] { "Summer 2024", "Spring 2024" }, Assert.IsType<CollectionView>(folders).Items.Select(i => i.Title)),
-                freeToRead => Assert.Empty(Texts(freeToRead)));
+                freeToRead => Assert.Empty(Texts(freeToRead)),
+                controls => Assert.Equal(new[] { "My profile", "Member card" }, Texts(controls)));
             Assert.Equal("BrivoLin", Forms.CurrentPage.Title);
         }
 
