@@ -40,11 +40,6 @@ namespace Plugin.Share.Abstractions
 
     public class ShareRectangle
     {
-        public ShareRectangle(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
-
-        public double X { get; }
-        public double Y { get; }
-        public double Width { get; }
-        public double Height { get; }
+        public ShareRectangle(double x, double y, double width, double height) { }
     }
 }

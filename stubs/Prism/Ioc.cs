@@ -28,7 +28,6 @@ namespace Prism.Ioc
     public interface IContainerRegistry
     {
         IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom;
-        IContainerRegistry Register<T>();
         IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom;
         IContainerRegistry RegisterSingleton<T>();
         IContainerRegistry RegisterInstance<T>(T instance);
@@ -53,8 +52,6 @@ namespace Prism.Unity
         internal readonly Dictionary<Type, Type> ViewModels = new Dictionary<Type, Type>();
 
         public IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom { _container.RegisterType<TFrom, TTo>(); return this; }
-
-        public IContainerRegistry Register<T>() { _container.RegisterType<T>(); return this; }
 
         public IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom { _container.RegisterSingleton<TFrom, TTo>(); return this; }
 

@@ -18,9 +18,6 @@ namespace Android.App
         protected internal virtual void OnCreate(Bundle savedInstanceState) { }
         protected internal virtual void OnStart() { }
         protected internal virtual void OnResume() { }
-        protected internal virtual void OnPause() { }
-        protected internal virtual void OnStop() { }
-        protected internal virtual void OnDestroy() { }
     }
 
     public abstract class ActionBar : Java.Lang.Object
@@ -34,8 +31,5 @@ namespace Android.App
         public void CallActivityOnCreate(Activity activity, Bundle icicle) => activity.OnCreate(icicle);
         public void CallActivityOnStart(Activity activity) => activity.OnStart();
         public void CallActivityOnResume(Activity activity) => activity.OnResume();
-        public void CallActivityOnPause(Activity activity) => activity.OnPause();
-        public void CallActivityOnStop(Activity activity) => activity.OnStop();
-        public void CallActivityOnDestroy(Activity activity) => activity.OnDestroy();
     }
 }

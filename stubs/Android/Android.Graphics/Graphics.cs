@@ -18,7 +18,6 @@ namespace Android.Graphics
         public byte G => (byte)(argb >> 8);
         public byte B => (byte)argb;
 
-        public int ToArgb() => argb;
         public static implicit operator int(Color color) => color.argb;
         public override string ToString() => $"#{argb:X8}";
     }

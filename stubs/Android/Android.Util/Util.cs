@@ -7,8 +7,6 @@ namespace Android.Util
     public class TypedValue : Java.Lang.Object
     {
         internal string Value { get; set; }
-
-        public string CoerceToString() => Value;
     }
 
     public interface IAttributeSet { }

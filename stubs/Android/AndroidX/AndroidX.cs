@@ -19,10 +19,6 @@ namespace AndroidX.RecyclerView.Widget
 
         public RecyclerView(Context context) : base(context) { }
 
-        public Adapter GetAdapter() => adapter;
-        public LayoutManager GetLayoutManager() => layout;
-        public ViewHolder GetChildViewHolder(View child) => holders.FirstOrDefault(h => h.ItemView == child);
-
         public void SetAdapter(Adapter adapter) { this.adapter = adapter; Relayout(); }
         public void SetLayoutManager(LayoutManager layout) { this.layout = layout; Relayout(); }
 

@@ -1,11 +1,11 @@
 // Stand-in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: the activity that hosts a Forms Application,
-// showing its pages and passing the activity lifecycle on as the app's start, sleep and resume.
+// showing its pages and passing the activity's start on as the app's start.
 namespace Xamarin.Forms.Platform.Android
 {
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
         Application application;
-        bool started, asleep;
+        bool started;
 
         protected void LoadApplication(Application application)
         {
@@ -20,25 +20,6 @@ namespace Xamarin.Forms.Platform.Android
             if (started || application == null) return;
             started = true;
             application.SendStart();
-        }
-
-        protected internal override void OnResume()
-        {
-            base.OnResume();
-            if (!asleep) return;
-            asleep = false;
-            application?.SendResume();
-        }
-
-        protected internal override void OnPause() { base.OnPause(); Sleep(); }
-
-        protected internal override void OnStop() { base.OnStop(); Sleep(); }
-
-        void Sleep()
-        {
-            if (asleep || !started) return;
-            asleep = true;
-            application?.SendSleep();
         }
     }
 }
