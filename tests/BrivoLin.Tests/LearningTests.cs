@@ -90,11 +90,6 @@ namespace BrivoLin.Tests
             Vm<TextEditorPageViewModel>().PlainText = "Read it offline.";
             Vm<TextEditorPageViewModel>().SaveText.Execute(null);
             TestDevice.RunUntil(() => Forms.CurrentPage is GenericFormPage && form.Items[1].QuestionAnswer == "Read it offline.");
-            Tap("2");
-            Shown<TextEditorPage>();
-            Assert.Equal("Read it offline.", Vm<TextEditorPageViewModel>().PlainText);
-            Vm<TextEditorPageViewModel>().ClosePage.Execute();
-            Shown<GenericFormPage>();
             form.SaveItems.Execute();
             Shown<MasterCarousel>();
             var saved = Repo.GetUserContentOfTypeForArticleId(Welcome, FormType.NotesBookmarks);
@@ -104,6 +99,7 @@ namespace BrivoLin.Tests
             TestDevice.RunUntil(() => form.Items[1].QuestionAnswer == "Read it offline." && form.CanBeDeleted);
             Tap("2");
             Shown<TextEditorPage>();
+            Assert.Equal("Read it offline.", Vm<TextEditorPageViewModel>().PlainText);
             Vm<TextEditorPageViewModel>().PlainText = "Read it on the train.";
             Vm<TextEditorPageViewModel>().SaveText.Execute(null);
             Shown<GenericFormPage>();

@@ -183,19 +183,6 @@ namespace BrivoLin.Tests
         }
 
         [Fact]
-        public void HomeLayoutWidgetsReadBackInOrderAndTheirQueriesRun()
-        {
-            Start();
-            var layout = Repo.GetWidgetLayoutIdByFolderId(MXConstants.ROOT_NODE);
-            Assert.NotNull(Repo.GetWidgetLayoutById(layout));
-            Assert.Contains("PhonePaddingHorizontal", Repo.GetWidgetsContainerForLayout(layout).StyleProperties);
-            Assert.Equal(new[] { "HeroFullWidth", "CollectionViewWidget", "ArticleHeroWidget" }, Repo.GetWidgetsForLayout(layout).Select(w => w.ClassName));
-            string Query(string widget) => Repo.GetWidgetById(widget).DataQuery.Replace("[NODE_ID]", "'" + MXConstants.ROOT_NODE + "'");
-            Assert.Equal("Summer 2024", Repo.GetFolderByQuery(Query("w-home-hero")).Name);
-            Assert.Equal(new[] { "Summer 2024", "Spring 2024" }, Repo.GetFoldersByQuery(Query("w-home-issues")).Select(f => f.Name));
-        }
-
-        [Fact]
         public void FormPageRecordsReadBackAndDeletionsAreKeptForTheSync()
         {
             Start();

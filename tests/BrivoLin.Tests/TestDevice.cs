@@ -8,6 +8,9 @@ using BrivoLin.Host;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
+// One app, one main loop and one device at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BrivoLin.Tests
 {
     /// <summary>
