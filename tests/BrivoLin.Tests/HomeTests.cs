@@ -103,8 +103,9 @@ namespace BrivoLin.Tests
             Assert.Equal(new[] { "Spring 2024" }, ((CollectionView)HomeWidgets()[1]).Items.Select(i => i.Title));
 
             Android.Net.ConnectivityManager.AirplaneMode = false;
-            Application.Current.SendSleep();
-            Application.Current.SendResume();
+            var os = new Android.App.Instrumentation();
+            os.CallActivityOnPause(device.Device.Activity);
+            os.CallActivityOnResume(device.Device.Activity);
 
             TestDevice.RunUntil(() => Carousel.Items?.Count == 1 && HomeWidgets()[1] is CollectionView grid && grid.Items.Count == 2);
             Assert.Contains("Summer 2024", Texts(HomeWidgets()[0]));

@@ -8,6 +8,9 @@ using BrivoLin.Host;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
+// One app, one main loop and one device at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BrivoLin.Tests
 {
     /// <summary>
@@ -18,12 +21,15 @@ namespace BrivoLin.Tests
     {
         public string StorageDir { get; } = Path.Combine(Path.GetTempPath(), "brivolin-tests", Guid.NewGuid().ToString("N"));
 
+        public Device Device { get; private set; }
+
         public TestDevice Start(bool online = true)
         {
             ConnectivityManager.AirplaneMode = !online;
             Forms.AlertResponder = null;
             typeof(MXRepo).GetField("repository", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            new Device(StorageDir, StandInServer.Url).Start();
+            Device = new Device(StorageDir, StandInServer.Url);
+            Device.Start();
             return this;
         }
 
