@@ -12,8 +12,18 @@ namespace BrivoLin.Droid
 
         public partial class Drawable
         {
-            public const int firebase_icon = 0x7f020000;
-            public const int RoundButton = 0x7f020001;
+            public const int arrow_down = 0x7f020000;
+            public const int arrow_right = 0x7f020001;
+            public const int arrow_up = 0x7f020002;
+            public const int cintralogo = 0x7f020003;
+            public const int cover_placeholder = 0x7f020004;
+            public const int download_overlay = 0x7f020005;
+            public const int firebase_icon = 0x7f020006;
+            public const int onboarding_1 = 0x7f020007;
+            public const int onboarding_2 = 0x7f020008;
+            public const int onboarding_3 = 0x7f020009;
+            public const int rocketicon = 0x7f02000a;
+            public const int RoundButton = 0x7f02000b;
         }
 
         public partial class Id
