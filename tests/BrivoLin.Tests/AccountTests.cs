@@ -244,11 +244,13 @@ namespace BrivoLin.Tests
             MXRepo.Repository.SaveUserContent(new UserContent { Id = "-1", ArticleId = article, UserId = User.Id, ContentType = "NotesBookmarks", Name = "My note" });
             MXRepo.Repository.SaveUserContent(new UserContent { Id = "-2", ArticleId = article, UserId = User.Id, ContentType = "NotesBookmarks", Name = "Gone", Deleted = true });
 
-            ((MenuPageViewModel)((MasterDetailPage)Application.Current.MainPage).Master.BindingContext).OpenAuxiliaryPageAuthenticated.Execute("JalberexProfilePage");
+            ((IButtonController)Tree(((MasterDetailPage)Application.Current.MainPage).Master).OfType<Button>().Single(b => b.Text == "My notes")).SendClicked();
 
             TestDevice.RunUntil(() => Forms.CurrentPage is JalberexProfilePage);
             var note = ((JalberexProfilePageViewModel)Forms.CurrentPage.BindingContext).UserItems.Single();
             Assert.Equal(("My note", article), (note.Name, note.ArticleId));
+            Forms.CurrentPage.FindByName<ListView>("userItemsList").SelectedItem = note;
+            TestDevice.RunUntil(() => Forms.CurrentPage is GenericFormPage && ((GenericFormPageViewModel)Forms.CurrentPage.BindingContext).ArticleId == article);
         }
     }
 }
