@@ -22,15 +22,15 @@ namespace BrivoLin.Tests
 {
     public class ReadingTests
     {
-        const string Spring = "3f2b8c1e-6a4d-4e8b-9c2f-1a7d5e9b0c41", Summer = "8d4e1f7a-2b3c-4d5e-a6f7-9b0c1d2e3f45";
+        internal const string Spring = "3f2b8c1e-6a4d-4e8b-9c2f-1a7d5e9b0c41", Summer = "8d4e1f7a-2b3c-4d5e-a6f7-9b0c1d2e3f45";
         const string Guidance = "a7b8c9d0-1e2f-4a3b-8c4d-5e6f7a8b9c02";
 
         static T ViewModel<T>() => (T)Forms.CurrentPage.BindingContext;
         static MasterCarouselViewModel Carousel => ViewModel<MasterCarouselViewModel>();
         static MenuPageViewModel Menu => (MenuPageViewModel)((MasterDetailPage)Application.Current.MainPage).Master.BindingContext;
         static CarouselViewControl Pager => Forms.CurrentPage.FindByName<CarouselViewControl>("masterCarousel");
-        static MXWebView Article => (MXWebView)((ScrollView)Pager.Content).Content;
-        static string ArticleHtml => ((HtmlWebViewSource)Article.Source).Html;
+        internal static MXWebView Article => (MXWebView)((ScrollView)Pager.Content).Content;
+        internal static string ArticleHtml => ((HtmlWebViewSource)Article.Source).Html;
 
         static void Start()
         {
@@ -39,14 +39,14 @@ namespace BrivoLin.Tests
         }
 
         // The member as a login stores them (the login page's job): current, and authorized or not.
-        static void SignIn(bool authorized = true) => MXRepo.Repository.SaveUserInfo(new AppUser
+        internal static void SignIn(bool authorized = true) => MXRepo.Repository.SaveUserInfo(new AppUser
         {
             Id = "6b1f0c2a-3d4e-4f5a-8b6c-7d8e9f0a1b21", LoginType = "Member", IsCurrentUser = true, IsAuthorized = authorized,
             LastAuth = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fffffff")
         });
 
         // The issue row of the menu, downloaded with its download button.
-        static void Download(string issueId)
+        internal static void Download(string issueId)
         {
             var row = new ExpandableMenuItem { Id = issueId, Title = "Spring 2024", IsMasterFolder = true };
             Menu.DownloadClicked.Execute(row);
@@ -54,7 +54,7 @@ namespace BrivoLin.Tests
         }
 
         // Opened as the menu opens a publication: /MXMasterDetailPage/BaseNavigationPage/MasterCarousel?nodeId=…
-        static void OpenIssue(string issueId)
+        internal static void OpenIssue(string issueId)
         {
             Carousel.NavigateCommand.Execute("/MXMasterDetailPage/BaseNavigationPage/MasterCarousel?nodeId=" + issueId);
             TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel && Carousel.Items?.Count == 3 && Pager.Content is ScrollView);

@@ -37,9 +37,28 @@ namespace BrivoLin.Tests
         static void Tap(int index) => ((StackLayout)((ContentPage)Forms.CurrentPage).Content).Children.OfType<ListView>().Single().NotifyRowTapped(index);
 
         [Fact]
-        public void TextSizeIsStoredAndReadBackAtTheNextStart()
+        public void TextSizeIsStoredAndReadBackAtTheNextStartAndSizesTheArticle()
         {
             var device = Started();
+            ReadingTests.SignIn();
+            ReadingTests.Download(ReadingTests.Spring);
+            ReadingTests.OpenIssue(ReadingTests.Spring);
+            Assert.Contains("<body class=\"font-regular\">", ReadingTests.ArticleHtml);
+
+            // The chosen size reloads the carousel below the settings page; its article takes the size's class.
+            void ChooseAndGoBack(string size, string bodyClass)
+            {
+                var article = ReadingTests.Article;
+                Menu.OpenSettingsPage.Execute();
+                var page = Shown<SettingsPageViewModel>();
+                page.ChangeTextSize.Execute(size);
+                page.ClosePage.Execute();
+                TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel && ReadingTests.Article != article);
+                Assert.Contains("<body class=\"" + bodyClass + "\">", ReadingTests.ArticleHtml);
+            }
+            ChooseAndGoBack("font-extra-large", "font-extra-large");
+            ChooseAndGoBack("font-regular", "font-regular");
+
             Menu.OpenSettingsPage.Execute();
             var settings = Shown<SettingsPageViewModel>();
             Assert.True(settings.IsSmallSelected);

@@ -15,6 +15,7 @@ namespace BRINOFEN.Base.Models
     [Table("ArticleHtml")]
     public class ArticleHtml : NodeBase, IContentNode
     {
+        private const string TextSizeStyle = "<style>.font-regular{font-size:100%}.font-medium{font-size:115%}.font-large{font-size:130%}.font-extra-large{font-size:150%}</style>";
         private readonly IEventAggregator _eventAggregator;
         private readonly IFileAccessService _fileAccessService;
         private double _lastScrollY;
@@ -48,8 +49,9 @@ namespace BRINOFEN.Base.Models
         public string Html { get; set; }
 
         /// <summary>
-        /// Reads the stored row (so IsFreeContent is known once the page is built) and shows its HTML,
-        /// with the downloaded images as the base folder. Scrolling down hides the carousel's bar and
+        /// Reads the stored row (so IsFreeContent is known once the page is built) and shows its HTML
+        /// in a body of the text size chosen in Settings (the "TextSize" property, one of the four
+        /// class names below), with the downloaded images as the base folder. Scrolling down hides the carousel's bar and
         /// scrolling up shows it again (the "ScrollMessage" the carousel page listens to).
         /// </summary>
         public override View LoadSelf()
@@ -70,7 +72,7 @@ namespace BRINOFEN.Base.Models
             {
                 OverrideUrls = true,
                 VerticalOptions = LayoutOptions.FillAndExpand,
-                Source = new HtmlWebViewSource { Html = Html, BaseUrl = "file://" + _fileAccessService?.GetLocalFilePath("Images") + "/" }
+                Source = new HtmlWebViewSource { Html = TextSizeStyle + "<body class=\"" + Application.Current.Properties["TextSize"] + "\">" + Html + "</body>", BaseUrl = "file://" + _fileAccessService?.GetLocalFilePath("Images") + "/" }
             };
             webView.LinkClicked += OnLinkClicked;
 
