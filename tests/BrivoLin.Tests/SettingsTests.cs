@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net.Http;
 using Android.Net;
 using BRINOFEN.Base;
 using BRINOFEN.Base.Services;
@@ -10,6 +9,7 @@ using BRINOFEN.Base.ViewModels;
 using BRINOFEN.Base.Views;
 using BRINOFEN.Base.ViewModels.MasterDetailRoot;
 using FormsVideoLibrary;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -120,7 +120,7 @@ namespace BrivoLin.Tests
         }
 
         [Fact]
-        public void ContactSupportAsksForAConnectionThenZipsTheLogAndShowsTheEmailProblem()
+        public void ContactSupportAsksForAConnectionThenMailsTheZippedLogToBothAddresses()
         {
             Started();
             Menu.OpenHelpPage.Execute();
@@ -133,12 +133,15 @@ namespace BrivoLin.Tests
             ConnectivityManager.AirplaneMode = false;
             help.OnSupportClicked.Execute();
 
-            TestDevice.RunUntil(() => Forms.Alerts.Count == 2);
-            Assert.Equal("Email problem: Sorry, there was a problem sending an email, please try again later. [OK]", Forms.Alerts[1]);
-            using (var zip = ZipFile.OpenRead(FileManager.GetLocalFilePath("LogStore", "LogFile.zip").Result))
+            TestDevice.RunUntil(() => Email.LastComposed != null);
+            var mail = Email.LastComposed;
+            Assert.Equal(new[] { "info@members.example", "tech@appvendor.example" }, mail.To);
+            Assert.Equal("BrivoLin support", mail.Subject);
+            var log = FileManager.GetLocalFilePath("LogStore", "LogFile.zip").Result;
+            Assert.Equal(log, mail.Attachments.Single().FullPath);
+            using (var zip = ZipFile.OpenRead(log))
                 Assert.StartsWith("DEBUG LOG", new StreamReader(zip.Entries.Single().Open()).ReadToEnd());
-            using (var client = new HttpClient())
-                Assert.Contains("Email.ComposeAsync", client.GetStringAsync(StandInServer.Url + "/appservice/log.aspx").Result);
+            Assert.Single(Forms.Alerts);
         }
 
         static BaseMediaPlayerHomePageViewModel OpenPodcasts()
