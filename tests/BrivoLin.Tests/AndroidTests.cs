@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;
@@ -9,8 +10,13 @@ using BRINOFEN.Base.CustomRenderers;
 using BRINOFEN.Base.Events;
 using BRINOFEN.Base.Messages;
 using BRINOFEN.Base.Models.Profile;
+using BRINOFEN.Base.ViewModels;
+using BRINOFEN.Base.ViewModels.Auxiliary.Cpd;
 using BRINOFEN.Base.Views;
+using BRINOFEN.Base.Views.Auxiliary.Cpd;
+using BRINOFEN.Base.Views.Auxiliary.User;
 using BrivoLin.Droid;
+using BrivoLin.Droid.CustomRenderers;
 using Firebase.Messaging;
 using Prism.Events;
 using Prism.Ioc;
@@ -19,7 +25,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 using Button = Xamarin.Forms.Button;
-using Color = Xamarin.Forms.Color;
 using CollectionView = BRINOFEN.Base.CustomRenderers.CollectionView;
 
 namespace BrivoLin.Tests
@@ -90,27 +95,61 @@ namespace BrivoLin.Tests
             Assert.Equal(("3f2b8c1e-6a4d-4e8b-9c2f-1a7d5e9b0c41", "Spring 2024"), (opened.NodeId, opened.NodeTitle));
         }
 
-        [Fact]
-        public void EntryButtonAndLabelRenderersStyleTheirNativeViews()
-        {
-            var entry = new EntryNoUnderline { HintTextColor = Color.Red, IsPassword = true };
-            var rounded = new RoundedCornerButton { Text = "Go home" };
-            var button = new Button { BackgroundColor = Color.Blue };
-            var label = new ConstrainedLabel { MaxLines = 2 };
-            Show(entry, rounded, button, label);
+        static MenuPageViewModel Menu => (MenuPageViewModel)((FlyoutPage)Xamarin.Forms.Application.Current.MainPage).Flyout.BindingContext;
+        static IEnumerable<Element> OnScreen => Forms.CurrentPage.LogicalChildrenDeep();
 
+        // An entry without its underline: a transparent background and the renderer's padding.
+        static FormsEditText NoUnderline(EntryNoUnderline entry)
+        {
             var field = Native<FormsEditText>(entry);
-            Assert.Equal(unchecked((int)0xFFFF0000), field.CurrentHintTextColor);
             Assert.Equal(Android.Graphics.Color.Transparent, ((GradientDrawable)field.Background).Color);
             Assert.Equal((7, 20), (field.PaddingLeft, field.PaddingTop));
-            Assert.Equal("Fonts/OpenSans-Light.ttf", field.Typeface.Asset);
-            Assert.Equal(20 * 2.625f, ((GradientDrawable)Native<Android.Widget.Button>(rounded).Background).CornerRadius);
-            Assert.False(Native<Android.Widget.Button>(rounded).IsAllCaps);
-            Assert.Equal(unchecked((int)0xFF0000FF), ((ColorDrawable)Native<Android.Widget.Button>(button).Background).Color);
-            Assert.Equal(2, Native<TextView>(label).MaxLines);
+            return field;
+        }
 
-            button.BackgroundColor = Color.Green;
-            Assert.Equal(unchecked((int)0xFF008000), ((ColorDrawable)Native<Android.Widget.Button>(button).Background).Color);
+        [Fact]
+        public void TheAppsPagesGiveTheirEntriesEditorsAndProgressBarsTheirRenderers()
+        {
+            new TestDevice().Start();
+            TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel);
+            // Settings -> Login: the login fields, and the app's button renderer.
+            Menu.OpenSettingsPage.Execute();
+            TestDevice.RunUntil(() => Forms.CurrentPage.BindingContext is SettingsPageViewModel);
+            ((SettingsPageViewModel)Forms.CurrentPage.BindingContext).Login.Execute();
+            TestDevice.RunUntil(() => Forms.CurrentPage is LoginPage);
+            var login = OnScreen.OfType<EntryNoUnderline>().ToArray();
+            Assert.Null(NoUnderline(login[0]).Typeface);
+            Assert.Equal("Fonts/OpenSans-Light.ttf", NoUnderline(login[1]).Typeface.Asset);
+            Assert.False(Native<Android.Widget.Button>(OnScreen.OfType<Button>().First(b => b.Text == "Log in")).IsAllCaps);
+
+            // Logged in, the welcome article's issue downloaded: its rows in the menu, then the CPD form's editors.
+            var carousel = LearningTests.OpenWelcomeArticle();
+            TestDevice.RunUntil(() => Menu.Categories.Count == 2);
+            Menu.ExpandClicked.Execute(Menu.Categories[1]);
+            TestDevice.RunUntil(() => Menu.Categories[1].Count == 3);
+            var rows = ((ITemplatedItemsView<Cell>)((FlyoutPage)Xamarin.Forms.Application.Current.MainPage).Flyout.FindByName<Xamarin.Forms.ListView>("menuItems")).TemplatedItems;
+            var bars = rows.SelectMany(row => ((ViewCell)row).View.Descendants()).OfType<RoundCornersProgressBar>().ToArray();
+            Assert.Equal(3, bars.Length);
+            Assert.All(bars, bar => Assert.NotNull(Native<Android.Widget.ProgressBar>(bar).ProgressDrawable.ColorFilterColor));
+
+            carousel.OpenLearningOptions.Execute();
+            TestDevice.RunUntil(() => Forms.CurrentPage is CpdOptionsPage);
+            LearningTests.OpenForm(() => ((CpdOptionsPageViewModel)Forms.CurrentPage.BindingContext).OpenPeerDiscussion.Execute(), "Peer discussion");
+            void Edit(string questionId, Action check)
+            {
+                LearningTests.Tap(questionId);
+                TestDevice.RunUntil(() => !(Forms.CurrentPage is GenericFormPage));
+                check();
+                OnScreen.OfType<Button>().First(b => b.Text == "Close").SendClicked();
+                TestDevice.RunUntil(() => Forms.CurrentPage is GenericFormPage);
+            }
+            foreach (var (questionId, page) in new[] { ("9", typeof(TextEditorPage)), ("8", typeof(TextEditorPageShort)) })
+                Edit(questionId, () =>
+                {
+                    Assert.IsType(page, Forms.CurrentPage);
+                    Assert.IsType<CustomEditText>(Native<FormsEditText>(OnScreen.OfType<EditorNoUnderline>().Single()));
+                });
+            Edit("27", () => Assert.Equal(2, OnScreen.OfType<EntryNoUnderline>().Select(NoUnderline).Count()));
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace BrivoLin.Tests
         static T Vm<T>() => (T)Forms.CurrentPage.BindingContext;
 
         // The app started and logged in as the login page does, the welcome article's issue downloaded, the carousel on it.
-        static MasterCarouselViewModel OpenWelcomeArticle(string user = "member")
+        internal static MasterCarouselViewModel OpenWelcomeArticle(string user = "member")
         {
             new TestDevice().Start();
             TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel);
@@ -42,7 +42,7 @@ namespace BrivoLin.Tests
             return Vm<MasterCarouselViewModel>();
         }
 
-        static GenericFormPageViewModel OpenForm(Action open, string title)
+        internal static GenericFormPageViewModel OpenForm(Action open, string title)
         {
             open();
             TestDevice.RunUntil(() => Forms.CurrentPage is GenericFormPage && Vm<GenericFormPageViewModel>().Title == title);
@@ -50,7 +50,7 @@ namespace BrivoLin.Tests
         }
 
         // Taps the first button (or sets the date) on a question's row of the form, as the user does.
-        static void Tap(string questionId, DateTime? date = null)
+        internal static void Tap(string questionId, DateTime? date = null)
         {
             var list = (GenericFormList)((StackLayout)((ContentPage)Forms.CurrentPage).Content).Children[1];
             var index = Vm<GenericFormPageViewModel>().Items.FindIndex(q => q.Id == questionId);

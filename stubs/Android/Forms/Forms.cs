@@ -154,6 +154,16 @@ namespace Xamarin.Forms.Platform.Android
                 };
                 page.DescendantAdded += (s, e) => Enable(e.Element);
             }
+            // A list's rows are realized when the list is next drawn, after the change that gave them, and what is added
+            // to a row later is enabled with it.
+            if (element is Cell cell) cell.DescendantAdded += (s, e) => Enable(e.Element);
+            if (element is ListView list)
+            {
+                var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                void Draw() => Device.BeginInvokeOnMainThread(() => { foreach (var row in rows.ToArray()) Enable(row); });
+                rows.CollectionChanged += (s, e) => Draw();
+                Draw();
+            }
             foreach (var child in ((IElementController)element).LogicalChildren.ToArray()) Enable(child);
         }
     }
