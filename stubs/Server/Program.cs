@@ -91,15 +91,15 @@ app.MapPost("/api/Services/Authentication/PermissionList", async (HttpRequest re
     var r = await Body<JsonObject>(req);
     var m = members.ById((string)r?["UserId"]);
     string token = (string)r?["UserToken"];
-    // A device that has not stored a token yet sends null; a wrong token or a lapsed subscription is "Invalid".
-    if (m == null || m.Status != 1 || (token != null && token != m.Token))
+    // No token, a wrong one or a lapsed subscription is "Invalid".
+    if (m == null || m.Status != 1 || token != m.Token)
         return Results.Json(new { Permissions = new[] { "Invalid" }, Features = Array.Empty<string>() });
     var links = m.Links.ToDictionary(l => l.Key, l => Abs(req, l.Value));
     return Results.Json(new
     {
         m.Permissions,
-        // Features[0]: the partner links JSON; Features[1]: the permission list as the app stores it ('_'-joined).
-        Features = new[] { JsonSerializer.Serialize(links, PackBuilder.Json), string.Join("_", m.Permissions) }
+        // Features[0]: the partner links JSON; Features[1]: the member's card JSON, which the app stores with the user.
+        Features = new[] { JsonSerializer.Serialize(links, PackBuilder.Json), m.Card.ToJsonString() }
     });
 });
 

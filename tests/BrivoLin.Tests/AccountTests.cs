@@ -105,7 +105,7 @@ namespace BrivoLin.Tests
 
             Login();
 
-            TestDevice.RunUntil(() => User.PermissionList == "JDW_JIDR_JNI_JIR_JAR");
+            TestDevice.RunUntil(() => User.PermissionList?.Contains("\"Urn\":\"100234\"") == true);
             var reply = AuthReply(Member, MemberPass);
             Assert.Equal(((string)reply["UserId"], (string)reply["UserToken"], "Member", true), (User.Id, User.UserToken, User.LoginType, User.IsCurrentUser));
             Assert.Equal(StandInServer.Url + "/sso/brivolin?member=1", MXRepo.Repository.GetSettingsForKey("brivolin").Value);
@@ -204,16 +204,25 @@ namespace BrivoLin.Tests
             StartAtHome();
             Login();
             ((App)Application.Current).UserDataManager.SyncUserData();
-            TestDevice.RunUntil(() => User.Name != null && User.PermissionList == "JDW_JIDR_JNI_JIR_JAR");
+            TestDevice.RunUntil(() => User.Name != null && User.PermissionList?.StartsWith("{") == true);
             TapControl("My profile");
             TestDevice.RunUntil(() => Forms.CurrentPage is ProfilePage);
             Assert.Superset(new HashSet<string> { "Alex Member", "member@members.example", "Membership number: 100234" }, Texts(Forms.CurrentPage).ToHashSet());
             ((ProfilePageViewModel)Forms.CurrentPage.BindingContext).ClosePage.Execute();
             TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel);
 
+            // The card control names a permission; as shipped, permission names are not checked.
+            Application.Current.Resources["NodeId_6"] = "membershipcard";
+            Application.Current.Resources["NodeId_6_PermissionName"] = "JNI";
             TapControl("Member card");
             TestDevice.RunUntil(() => Forms.CurrentPage is MemberCardPage);
-            Assert.Equal("Alex Member|Member: 6b1f0c2a-3d4e-4f5a-8b6c-7d8e9f0a1b21|Member|JDW|JIDR|JNI|JIR|JAR", string.Join("|", Texts(Forms.CurrentPage)));
+            Assert.Equal("Alex Member|MBL|Full member|Card number: 100234|Expires: 2030-12-31", string.Join("|", Texts(Forms.CurrentPage)));
+            ((MemberCardPageViewModel)Forms.CurrentPage.BindingContext).ClosePage.Execute();
+            TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel);
+
+            Application.Current.Resources["SupportPermissionListBasedAuthorization"] = true;
+            TapControl("Member card");
+            TestDevice.RunUntil(() => Forms.Alerts.Contains("Not authorized: You don't have permission to see this content [OK]"));
         }
 
         [Fact]

@@ -67,8 +67,9 @@ namespace BRINOFEN.Base.Services
         }
 
         /// <summary>
-        /// An authorized current user may open a node that has no permission name; otherwise the
-        /// name must be in the user's permission list ("_"-joined, as the login stores it).
+        /// An authorized current user may open a node. Where the app supports permission-list
+        /// authorization (SupportPermissionListBasedAuthorization), a node's permission name must
+        /// also be in the user's permission list ("_"-joined).
         /// </summary>
         public async Task<bool> IsUserAuthorizedToViewContent(string nodeId)
         {
@@ -76,6 +77,10 @@ namespace BRINOFEN.Base.Services
             if (user == null)
             {
                 return false;
+            }
+            if (!(bool)Application.Current.Resources["SupportPermissionListBasedAuthorization"])
+            {
+                return true;
             }
             // A node that is not configured itself takes the permission of its parent folder.
             string permissionName = GetPermissionName(nodeId) ?? GetPermissionName(await _contentRepository.GetParentFolderIdForNodeIdAsync(nodeId));

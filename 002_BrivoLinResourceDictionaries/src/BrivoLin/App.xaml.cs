@@ -281,8 +281,8 @@ namespace BrivoLin
                 {
                     StoreSSOLinks(platformData.Features, contentRepo);
 
-                    // Features[0] holds the SSO links JSON and Features[1] the permission list, so
-                    // the list is written only when both are present.
+                    // Features[0] holds the SSO links JSON and Features[1] the member card, so
+                    // the card is written only when both are present.
                     if (platformData.Features != null && platformData.Features.Count > 1)
                     {
                         await contentRepo.UpdateUserPermissionListAsync(currentUser.Id, platformData.Features[1]);
