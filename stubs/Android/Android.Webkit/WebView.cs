@@ -1,6 +1,6 @@
 // Stand-in for Android.Webkit (Mono.Android): a WebView that loads the URLs it is given and, when the user taps a
 // link in its page (ClickLink), asks its WebViewClient first as Android does; its settings; and the cookie manager.
-using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Android.Content;
 using Android.Views;
 
@@ -43,13 +43,14 @@ namespace Android.Webkit
     public abstract class CookieManager : Java.Lang.Object
     {
         static bool fileSchemeCookies;
-        readonly HashSet<WebView> thirdParty = new HashSet<WebView>();
+        // Held weakly: a web view that is gone takes its setting with it.
+        readonly ConditionalWeakTable<WebView, object> thirdParty = new ConditionalWeakTable<WebView, object>();
         bool acceptCookie = true;
 
         public static CookieManager Instance { get; } = new DeviceCookieManager();
 
-        public bool AcceptThirdPartyCookies(WebView webview) => thirdParty.Contains(webview);
-        public void SetAcceptThirdPartyCookies(WebView webview, bool accept) { if (accept) thirdParty.Add(webview); else thirdParty.Remove(webview); }
+        public bool AcceptThirdPartyCookies(WebView webview) => thirdParty.TryGetValue(webview, out _);
+        public void SetAcceptThirdPartyCookies(WebView webview, bool accept) { thirdParty.Remove(webview); if (accept) thirdParty.Add(webview, null); }
         public void SetAcceptCookie(bool accept) => acceptCookie = accept;
         public bool AcceptCookie() => acceptCookie;
         public static void SetAcceptFileSchemeCookies(bool accept) => fileSchemeCookies = accept;

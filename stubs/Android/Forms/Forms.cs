@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Android.Content;
 using Android.OS;
@@ -17,7 +18,9 @@ namespace Xamarin.Forms.Platform.Android
         static readonly object subscriber = new object();
         static MainLoop loop;
         static Application app;
-        static readonly HashSet<Element> hooked = new HashSet<Element>();
+        // The elements enabled so far, held weakly: a page that left the screen goes with its view model, as on a device.
+        static ConditionalWeakTable<Element, object> hooked = new ConditionalWeakTable<Element, object>();
+        static readonly object hookedLock = new object();
         static List<Page> shown = new List<Page>();
         internal static readonly List<string> shownPages = new List<string>(), alerts = new List<string>(), openedUris = new List<string>();
 
@@ -40,7 +43,7 @@ namespace Xamarin.Forms.Platform.Android
             loop?.Close();
             loop = new MainLoop();
             SynchronizationContext.SetSynchronizationContext(loop);
-            lock (hooked) { hooked.Clear(); shown = new List<Page>(); app = null; }
+            lock (hookedLock) { hooked = new ConditionalWeakTable<Element, object>(); shown = new List<Page>(); app = null; }
             foreach (var list in new[] { shownPages, alerts, openedUris }) lock (list) list.Clear();
             var services = new PlatformServices(loop, activity?.GetType().Assembly);
             Device.PlatformServices = services;
@@ -134,7 +137,11 @@ namespace Xamarin.Forms.Platform.Android
 
         static void Enable(Element element)
         {
-            lock (hooked) if (!hooked.Add(element)) return;
+            lock (hookedLock)
+            {
+                if (hooked.TryGetValue(element, out _)) return;
+                hooked.Add(element, null);
+            }
             if (element is VisualElement visual)
             {
                 visual.IsPlatformEnabled = true;
