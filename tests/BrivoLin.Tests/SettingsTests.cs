@@ -46,7 +46,7 @@ namespace BrivoLin.Tests
             Assert.Contains("<body class=\"font-regular\">", ReadingTests.ArticleHtml);
 
             // The chosen size reloads the carousel below the settings page; its article takes the size's class.
-            void ChooseAndGoBack(string size, string bodyClass)
+            void ChooseAndGoBack(string size)
             {
                 var article = ReadingTests.Article;
                 Menu.OpenSettingsPage.Execute();
@@ -54,10 +54,10 @@ namespace BrivoLin.Tests
                 page.ChangeTextSize.Execute(size);
                 page.ClosePage.Execute();
                 TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel && ReadingTests.Article != article);
-                Assert.Contains("<body class=\"" + bodyClass + "\">", ReadingTests.ArticleHtml);
+                Assert.Contains("<body class=\"" + size + "\">", ReadingTests.ArticleHtml);
             }
-            ChooseAndGoBack("font-extra-large", "font-extra-large");
-            ChooseAndGoBack("font-regular", "font-regular");
+            ChooseAndGoBack("font-extra-large");
+            ChooseAndGoBack("font-regular");
 
             Menu.OpenSettingsPage.Execute();
             var settings = Shown<SettingsPageViewModel>();

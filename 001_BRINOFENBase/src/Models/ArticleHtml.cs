@@ -51,8 +51,9 @@ namespace BRINOFEN.Base.Models
         /// <summary>
         /// Reads the stored row (so IsFreeContent is known once the page is built) and shows its HTML
         /// in a body of the text size chosen in Settings (the "TextSize" property, one of the four
-        /// class names below), with the downloaded images as the base folder. Scrolling down hides the carousel's bar and
-        /// scrolling up shows it again (the "ScrollMessage" the carousel page listens to).
+        /// class names below), with the downloaded images as the base folder. Scrolling down hides
+        /// the carousel's bar and scrolling up shows it again (the "ScrollMessage" the carousel page
+        /// listens to).
         /// </summary>
         public override View LoadSelf()
         {

@@ -159,11 +159,10 @@ namespace Xamarin.Forms.Platform.Android
                     if (e.PropertyName == "CurrentPage" || e.PropertyName == "Detail" || e.PropertyName == "Flyout" || e.PropertyName == "Master")
                         Refresh();
                 };
-                page.DescendantAdded += (s, e) => Enable(e.Element);
             }
-            // A list's rows are realized when the list is next drawn, after the change that gave them, and what is added
-            // to a row later is enabled with it.
-            if (element is Cell cell) cell.DescendantAdded += (s, e) => Enable(e.Element);
+            // What is added to a page, or to a list's row, later is enabled with it. A list's rows are realized when the
+            // list is next drawn, after the change that gave them.
+            if (element is Page || element is Cell) element.DescendantAdded += (s, e) => Enable(e.Element);
             if (element is ListView list)
             {
                 var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
