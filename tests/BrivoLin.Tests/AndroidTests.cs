@@ -164,6 +164,14 @@ namespace BrivoLin.Tests
             Assert.Equal(("New issue", "Summer 2024 is out", Resource.Drawable.firebase_icon, true), (shown.Title, shown.Text, shown.SmallIcon, shown.AutoCancel));
             Assert.Equal(typeof(MainActivity), shown.ContentIntent.Intent.Component);
             Assert.Equal("8d4e1f7a-2b3c-4d5e-a6f7-9b0c1d2e3f45", shown.ContentIntent.Intent.GetStringExtra("nodeId"));
+
+            // A second message before the first is tapped, then a data-only one: each tap opens the app with its own data.
+            string Tapped() => NotificationManager.FromContext(Android.App.Application.Context).ActiveNotifications[0].ContentIntent.Intent.GetStringExtra("nodeId");
+            FirebaseMessagingService.Deliver(new RemoteMessage("members-news", new RemoteMessage.Notification("New issue", "Spring 2024 is out"),
+                new Dictionary<string, string> { ["nodeId"] = "3f2b8c1e-6a4d-4e8b-9c2f-1a7d5e9b0c41" }));
+            Assert.Equal("3f2b8c1e-6a4d-4e8b-9c2f-1a7d5e9b0c41", Tapped());
+            FirebaseMessagingService.Deliver(new RemoteMessage("members-news", null, new Dictionary<string, string> { ["nodeId"] = "8d4e1f7a-2b3c-4d5e-a6f7-9b0c1d2e3f45" }));
+            Assert.Equal("8d4e1f7a-2b3c-4d5e-a6f7-9b0c1d2e3f45", Tapped());
         }
     }
 }

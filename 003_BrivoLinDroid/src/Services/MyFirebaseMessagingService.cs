@@ -15,15 +15,15 @@ namespace BrivoLin.Droid.Services
 
         public override void OnMessageReceived(RemoteMessage message)
         {
-            // Assumes a notification payload; a data-only message makes GetNotification() null and
-            // these calls throw.
+            // A data-only message has no notification part (GetNotification() is null); its data is
+            // still shown and handed on, with no title or body.
             base.OnMessageReceived(message);
             // Handle notification
             Android.Util.Log.Debug(TAG, "From: " + message.From);
-            Android.Util.Log.Debug(TAG, "Notification Message Body: " + message.GetNotification().Body);
+            Android.Util.Log.Debug(TAG, "Notification Message Body: " + message.GetNotification()?.Body);
             // Handle data
 
-            SendNotification(message.GetNotification().Body, message.Data, message.GetNotification().Title);
+            SendNotification(message.GetNotification()?.Body, message.Data, message.GetNotification()?.Title);
         }
 
 
@@ -38,8 +38,9 @@ namespace BrivoLin.Droid.Services
             }
             // ClearTop reuses an existing MainActivity instead of stacking a new one.
             intent.AddFlags(ActivityFlags.ClearTop);
-            // Request code 0 and OneShot mean the pending intent works for a single tap.
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            // Request code 0 and OneShot mean the pending intent works for a single tap; UpdateCurrent
+            // gives a pending intent not yet tapped this message's extras.
+            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
             var notificationBuilder = new Notification.Builder(this)
                 .SetSmallIcon(BrivoLin.Droid.Resource.Drawable.firebase_icon)

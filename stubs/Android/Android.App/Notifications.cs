@@ -1,7 +1,7 @@
 // Stand-in for Android.App's services and notifications and Android.Content.Intent (Mono.Android): Service and its
-// manifest attributes, intents with their extras, pending intents, notifications built with Notification.Builder,
-// and the device's notification manager, which shows each notification on the device's screen (the console) and
-// keeps the ones showing, a new one replacing the one of the same id.
+// manifest attributes, intents with their extras, pending intents (kept by the device, as Android keeps them),
+// notifications built with Notification.Builder, and the device's notification manager, which shows each notification
+// on the device's screen (the console) and keeps the ones showing, a new one replacing the one of the same id.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,17 +26,31 @@ namespace Android.App
     }
 
     [Flags]
-    public enum PendingIntentFlags { OneShot = 0x40000000 }
+    public enum PendingIntentFlags { UpdateCurrent = 0x8000000, OneShot = 0x40000000 }
 
     public sealed class PendingIntent : Java.Lang.Object
     {
+        // The device's pending intents, by request code, activity and flags (UpdateCurrent aside).
+        static readonly Dictionary<(int, Type, PendingIntentFlags), PendingIntent> device = new Dictionary<(int, Type, PendingIntentFlags), PendingIntent>();
+
         PendingIntent(Intent intent, PendingIntentFlags flags) { Intent = intent; Flags = flags; }
 
         // The activity intent it starts when used, and how.
-        public Intent Intent { get; }
+        public Intent Intent { get; private set; }
         public PendingIntentFlags Flags { get; }
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent, flags);
+        // As Android does: asked again for the same one, the device gives back the one it holds, with its old extras
+        // unless UpdateCurrent gives it the new intent's.
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            lock (device)
+            {
+                var key = (requestCode, intent.Component, flags & ~PendingIntentFlags.UpdateCurrent);
+                if (!device.TryGetValue(key, out var pending)) device[key] = pending = new PendingIntent(intent, flags);
+                else if (flags.HasFlag(PendingIntentFlags.UpdateCurrent)) pending.Intent = intent;
+                return pending;
+            }
+        }
     }
 
     public class Notification : Java.Lang.Object
