@@ -150,6 +150,12 @@ namespace BrivoLin.Tests
                     Assert.IsType<CustomEditText>(Native<FormsEditText>(OnScreen.OfType<EditorNoUnderline>().Single()));
                 });
             Edit("27", () => Assert.Equal(2, OnScreen.OfType<EntryNoUnderline>().Select(NoUnderline).Count()));
+
+            // A disabled editor stays disabled once attached to the window.
+            var disabled = new EditorNoUnderline { IsEnabled = false };
+            Xamarin.Forms.Application.Current.MainPage.Navigation.PushModalAsync(new ContentPage { Content = disabled });
+            TestDevice.RunUntil(() => Platform.GetRenderer(disabled) != null);
+            Assert.False(Native<FormsEditText>(disabled).Enabled);
         }
 
         [Fact]

@@ -113,10 +113,11 @@ namespace BrivoLin.Droid.CustomRenderers
         {
             base.OnAttachedToWindow();
 
-            // Toggling Enabled off and back on after attach refreshes the view's text handling
-            // state.
+            // Toggling Enabled off and back to its state after attach refreshes the view's text
+            // handling state; a disabled editor stays disabled.
+            var enabled = Enabled;
             Enabled = false;
-            Enabled = true;
+            Enabled = enabled;
         }
     }
 

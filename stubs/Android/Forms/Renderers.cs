@@ -1,8 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android's renderers (Xamarin.Forms 5): the renderer bases the app's renderers
-// derive from, each making its native view (CreateNativeControl) when it gets its element, then passing
-// OnElementChanged and every property change of the element (OnElementPropertyChanged) on; Platform, which makes the
-// renderer exported for an element ([assembly: ExportRenderer], through the Registrar) and keeps it on the element;
-// the tracker that lays a renderer out at its element's bounds; and ColorExtensions.
+// derive from, each making its native view (CreateNativeControl) when it gets its element, enabled as the element is,
+// then passing OnElementChanged and every property change of the element (OnElementPropertyChanged) on; Platform,
+// which makes the renderer exported for an element ([assembly: ExportRenderer], through the Registrar) and keeps it on
+// the element; the tracker that lays a renderer out at its element's bounds; and ColorExtensions.
 using System;
 using System.ComponentModel;
 using Android.Content;
@@ -95,6 +95,7 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnElementChanged(ElementChangedEventArgs<TView> e)
         {
             if (e.NewElement != null && Control == null && CreateNativeControl() is TNativeView control) SetNativeControl(control);
+            if (e.NewElement != null && Control != null) Control.Enabled = e.NewElement.IsEnabled;
             base.OnElementChanged(e);
         }
     }
