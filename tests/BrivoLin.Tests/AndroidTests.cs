@@ -84,11 +84,11 @@ namespace BrivoLin.Tests
             var cells = Native<RecyclerView>(grid);
             ImageView Image(int cell) => cells.GetChildAt(cell).FindViewById<FFImageLoading.Views.ImageViewAsync>(Resource.Id.collectionImage);
 
-            // 1080 px at 2.625 px a dp, 2 columns: (1080 - 22) / 2 * 0.9 = 476 wide, 357 high at aspect 0.75.
-            Assert.Equal(357, Image(0).LayoutParameters.Height);
+            // 1080 px, 2 columns: (1080 - 60) / 2 * 0.9 = 459 wide, 344 high at aspect 0.75.
+            Assert.Equal(344, Image(0).LayoutParameters.Height);
             Assert.Equal("Summer 2024", cells.GetChildAt(0).FindViewById<TextView>(Resource.Id.collectionName).Text);
             grid.ColumnsCount = 3;
-            Assert.Equal(238, Image(1).LayoutParameters.Height);
+            Assert.Equal(230, Image(1).LayoutParameters.Height);
 
             cells.GetChildAt(1).PerformClick();
             TestDevice.RunUntil(() => opened != null);

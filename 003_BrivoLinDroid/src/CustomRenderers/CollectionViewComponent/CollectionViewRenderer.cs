@@ -52,9 +52,7 @@ namespace BrivoLin.Droid.CustomRenderers.CollectionViewComponent
                 recyclerView.SetLayoutManager(layoutManager);
 
                 var collView = e.NewElement;
-                // The first adapter always gets false for item selection; after an items change
-                // CanSelectItems is used.
-                var adapter = new CollectionAdapter(collView, false, collView.OnClickListener);
+                var adapter = new CollectionAdapter(collView, collView.CanSelectItems, collView.OnClickListener);
                 recyclerView.SetAdapter(adapter);
 
                 var layoutParams = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
@@ -115,12 +113,10 @@ namespace BrivoLin.Droid.CustomRenderers.CollectionViewComponent
         {
             DisplayMetrics displayMetrics = Resources.DisplayMetrics;
             var width = (int)displayMetrics.WidthPixels;
-            // Mixes units: full width in pixels minus 60 px converted to dp, e.g. 1080 - 21 = 1059
-            // at density 2.75.
-            var xInset =  width - ConvertPixelsToDp(60);
-            // Integer division happens before the 0.9 factor: 1059 / 2 = 529, then 476.1 rounds to
-            // 476.
-            var cellWidth = (int)(Math.Round((double)(xInset / columnsCount) * 0.9) );
+            // Full width in pixels minus 60 px, e.g. 1080 - 60 = 1020.
+            var xInset =  width - 60;
+            // 1020 / 2 = 510, then 459 after the 0.9 factor.
+            var cellWidth = (int)(Math.Round((double)xInset / columnsCount * 0.9) );
             var cellHeight = (int)(Math.Round(cellWidth * MXConstants.IMAGE_ASPECT));
             return cellHeight;
         }
