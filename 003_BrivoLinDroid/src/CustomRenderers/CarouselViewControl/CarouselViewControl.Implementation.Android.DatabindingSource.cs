@@ -19,9 +19,7 @@ namespace BrivoLin.Droid.CustomRenderers.CarouselViewControl
             var layoutParams = new ViewGroup.LayoutParams((int)size.Width, (int)size.Height);
             viewGroup.LayoutParameters = layoutParams;
             view.Layout(size);
-            // The native layout uses the view's requested width and height, not the passed size;
-            // with no request set (-1) the bounds come out negative.
-            viewGroup.Layout(0, 0, (int)view.WidthRequest, (int)view.HeightRequest);
+            viewGroup.Layout(0, 0, (int)size.Width, (int)size.Height);
             return viewGroup;
         }
     }
