@@ -111,8 +111,8 @@ namespace BrivoLin
         #endregion
 
         /// <summary>
-        /// Exceptions from the first navigation are caught here because they cannot escape an async
-        /// void override.
+        /// Exceptions from the first navigation are caught and sent to the error log here because they
+        /// cannot escape an async void override.
         /// </summary>
         protected override async void OnInitialized()
         {
@@ -126,7 +126,7 @@ namespace BrivoLin
             }
             catch (Exception ex)
             {
-                var x = ex.Message;
+                await Container.Resolve<IErrorLog>().PostErrorMessage(Container.Resolve<Repository>(), ex.Message, ex.StackTrace);
             }
         }
 
