@@ -191,6 +191,11 @@ namespace BrivoLin.Tests
             Start();
             var overlay = OnScreen.OfType<Image>().First(i => (i.Source as FileImageSource)?.File == "download_overlay.png");
 
+            // Offline, the tile says so and answers the next tap once the device is back online.
+            Android.Net.ConnectivityManager.AirplaneMode = true;
+            Tap(overlay);
+            TestDevice.RunUntil(() => Forms.Alerts.Contains("No Connection: Please connect to the internet in order to download this issue [OK]"));
+            Android.Net.ConnectivityManager.AirplaneMode = false;
             Tap(overlay);
             TestDevice.RunUntil(() => Forms.CurrentPage is LoginPage);
             Assert.False(MXRepo.Repository.GetFolderIsDownloaded(Summer));

@@ -191,11 +191,11 @@ namespace BRINOFEN.Base.Models
             }
             
             var tapGestureRecognizer = new TapGestureRecognizer();
-            ImageTappedHandler += async (sender, e) =>
+            ImageTappedHandler = async (sender, e) =>
             {
                 // The handler detaches itself before any await, so repeated taps on the image,
-                // cover layout or overlay cannot start a second download. Only the
-                // refused-authorization path re-attaches it.
+                // cover layout or overlay cannot start a second download. The offline and
+                // refused-authorization paths re-attach it.
                 tapGestureRecognizer.Tapped -= ImageTappedHandler;
 
                 if (!issueFolder.IsDownloaded)
@@ -204,6 +204,7 @@ namespace BRINOFEN.Base.Models
                     // Downloaded folders open offline.
                     if (!NetworkService.CheckNetworkStatus())
                     {
+                        tapGestureRecognizer.Tapped += ImageTappedHandler;
                         await _dialogService.DisplayAlertAsync("No Connection", "Please connect to the internet in order to download this issue", "OK");
                         return;
                     }
