@@ -155,12 +155,16 @@ namespace BRINOFEN.Base.Models
                 var settings = _contentRepository.GetSettingsForKey((string)Application.Current.Resources["pdpPlatformKey"]);
                 // A missing or empty setting ends the launch here, with no alert shown.
                 if (settings == null || string.IsNullOrEmpty(settings.Value))
+                {
+                    IsBusy = false;
                     return;
+                }
                 url = settings.Value;
 
                 // On Android this platform opens in the system browser and skips the in-app page.
                 if (Device.RuntimePlatform == Device.Android)
                 {
+                    IsBusy = false;
                     await Xamarin.Essentials.Browser.OpenAsync(url, BrowserLaunchMode.SystemPreferred);
                     return;
                 }
@@ -169,11 +173,15 @@ namespace BRINOFEN.Base.Models
             {
                 var settings = _contentRepository.GetSettingsForKey((string)Application.Current.Resources["pldPlatformKey"]);
                 if (settings == null || string.IsNullOrEmpty(settings.Value))
+                {
+                    IsBusy = false;
                     return;
+                }
                 url = settings.Value;
 
                 if (Device.RuntimePlatform == Device.Android)
                 {
+                    IsBusy = false;
                     await Xamarin.Essentials.Browser.OpenAsync(url, BrowserLaunchMode.SystemPreferred);
                     return;
                 }
@@ -182,14 +190,20 @@ namespace BRINOFEN.Base.Models
             {
                 var settings = _contentRepository.GetSettingsForKey((string)Application.Current.Resources["hlPlatformKey"]);
                 if (settings == null || string.IsNullOrEmpty(settings.Value))
+                {
+                    IsBusy = false;
                     return;
+                }
                 url = settings.Value;
             }
             else if (this.ParentNodeId.ToUpper() == "8BF6DD3F-EAC0-4167-9D35-5E9C7EAB56EC")
             {
                 var settings = _contentRepository.GetSettingsForKey((string)Application.Current.Resources["brivolinPlatformKey"]);
                 if (settings == null || string.IsNullOrEmpty(settings.Value))
+                {
+                    IsBusy = false;
                     return;
+                }
                 // The path is appended with "&", so the stored value must already carry a query
                 // string.
                 url = settings.Value + "&path=" + ((string)Application.Current.Resources["forumPlatformRedirectPath"]);
@@ -231,6 +245,7 @@ namespace BRINOFEN.Base.Models
             {
                 // Reached when ParentNodeId matched none of the four ids, or when the stored value
                 // holds only whitespace.
+                IsBusy = false;
                 await _dialogService.DisplayAlertAsync("Problem", "Sorry, we have a problem connecting to this service. Please try again later.", "OK");
             }
 
