@@ -242,7 +242,6 @@ namespace BRINOFEN.Base.Models
             {
                 settings.CellHeight = (int)Application.Current.Resources["CollectionViewTextAreaHeight"];
             }
-            settings.CellHeight = 140;
             return settings;
         }
 
@@ -310,7 +309,7 @@ namespace BRINOFEN.Base.Models
                 {
                     // On Android a resource flag turns on positioned navigation, except for
                     // parents whose name contains "AEROSPACE".
-                    if ((bool)Application.Current.Resources["shouldHomeTemplateCellOpenArticle"] && !((TemplateWidgetNode)e.SelectedItem).ParentName.Contains("AEROSPACE"))
+                    if ((bool)Application.Current.Resources["shouldHomeTemplateCellOpenArticle"] && !(((TemplateWidgetNode)e.SelectedItem).ParentName?.Contains("AEROSPACE") ?? false))
                     {
                         var navigationEvent = new ContentNavigationAndPositionMessage() { NodeId = ((TemplateWidgetNode)e.SelectedItem).Id, NodeTitle = ((TemplateWidgetNode)e.SelectedItem).Title, NodeIdForPosition = _contentRepository.GetChildIdWithMostRecentDate(((TemplateWidgetNode)e.SelectedItem).Id) };
                         _eventAggregator.GetEvent<ContentMenuNavigationAndPositionEvent>().Publish(navigationEvent);
