@@ -288,15 +288,15 @@ namespace BRINOFEN.Base.Models
                     Padding = new Thickness(20, 0)
                 };                
 
-                // The item comes from the carousel's current Position, not from the tapped view's
-                // binding context. It is whichever item the carousel sits on when tapped.
+                // The item is the tapped view's binding context, so a neighbour peeking at the side
+                // opens itself, not the item the carousel sits on.
                 ItemTappedHandler = async (sender, e) =>
                 {
                     // An empty or missing source ends the tap before any item lookup.
                     if (carouselView == null || carouselView.ItemsSource == null || carouselView.ItemsSource.GetCount() == 0)
                         return;
 
-                    TemplateWidgetNode currentItem = (TemplateWidgetNode)carouselView.ItemsSource.GetItem(carouselView.Position);
+                    TemplateWidgetNode currentItem = (TemplateWidgetNode)stackLayout.BindingContext;
                     
                     if (!await HandleUserAuthorizationAsync(currentItem.Id))
                         return;
