@@ -156,7 +156,7 @@ namespace BRINOFEN.Base.Models
                     {
                         HorizontalOptions = LayoutOptions.CenterAndExpand,
                         VerticalOptions = LayoutOptions.CenterAndExpand,
-                        Source = WidgetSettings.IdToImageMapping.FirstOrDefault(mapping => mapping.Id == currentNode.Id).Image,
+                        Source = WidgetSettings.IdToImageMapping.FirstOrDefault(mapping => mapping.Id == currentNode.Id)?.Image,
                         Aspect = Aspect.AspectFit
                     };
 
