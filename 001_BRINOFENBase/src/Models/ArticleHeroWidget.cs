@@ -120,7 +120,7 @@ namespace BRINOFEN.Base.Models
 
             TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
             // The access check runs before anything else. A refusal leaves the tap with no effect.
-            ImageTappedHandler += async (sender, e) =>
+            ImageTappedHandler = async (sender, e) =>
             {
                 if (!await HandleUserAuthorizationAsync(article.Id))
                     return;
@@ -153,7 +153,6 @@ namespace BRINOFEN.Base.Models
             var imageInfo = _contentRepository.GetImageById(imageId);
             image.Source = ImageHandler.GetImageLocation(imageInfo?.Location);
 
-            image.GestureRecognizers.Add(tapGestureRecognizer);
             titlesStackLayout.GestureRecognizers.Add(tapGestureRecognizer);
 
             titleStaticLabel.Text = settings.StaticTitleText;
