@@ -19,12 +19,13 @@ namespace BRINOFEN.Base.Models.Structure
 
         public void AddAllItems(IEnumerable<T> items)
         {
-
+            foreach (var item in items)
+                Add(item);
         }
 
         protected override void OnCollectionChanged(global::System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            
+            base.OnCollectionChanged(e);
         }
     }
 }
