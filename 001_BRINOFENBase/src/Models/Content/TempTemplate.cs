@@ -126,12 +126,12 @@ namespace BRINOFEN.Base.Models.Content
                 contentHollder.Children.Add(menuItemContainer);
 
                 var childItems = _contentRepository.GetMenuChildItems(menuItem.NodeId);
-                StackLayout itemsContainer = new StackLayout();
+                StackLayout itemsContainer = new StackLayout() { Spacing = 0 };
 
                 foreach (var item in childItems)
                 {
-                    // This row height is also used as the multiplier in the expand and collapse
-                    // animations.
+                    // This row height, plus the 1-high divider below it, is also used as the
+                    // multiplier in the expand and collapse animations.
                     StackLayout container = new StackLayout()
                     {
                         Orientation = StackOrientation.Horizontal,
@@ -189,9 +189,9 @@ namespace BRINOFEN.Base.Models.Content
                     {
                         arrowIcon.Source = "arrow_down.png";
                         // Collapses from the full height to 0 over 180 ms in 16 ms steps. For
-                        // example, 3 child rows on a phone animate from 300 to 0. The section is
+                        // example, 3 child rows on a phone animate from 303 to 0. The section is
                         // hidden only after the animation ends.
-                        new Animation(v => itemsContainer.HeightRequest = v, childItems.Count * (Device.Idiom == TargetIdiom.Phone ? 100 : 50), 0).Commit(contentHollder, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) =>
+                        new Animation(v => itemsContainer.HeightRequest = v, childItems.Count * ((Device.Idiom == TargetIdiom.Phone ? 100 : 50) + 1), 0).Commit(itemsContainer, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) =>
                         {
                             itemsContainer.IsVisible = false;
                         }, () => false);
@@ -205,8 +205,9 @@ namespace BRINOFEN.Base.Models.Content
                         itemsContainer.HeightRequest = 0;
                         itemsContainer.IsVisible = true;
                         // The end height must use the same per-row height as the child rows (100
-                        // on phone, 50 otherwise), or the expanded section is clipped or padded.
-                        new Animation(v => itemsContainer.HeightRequest = v, 0, childItems.Count * (Device.Idiom == TargetIdiom.Phone ? 100 : 50)).Commit(contentHollder, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) =>
+                        // on phone, 50 otherwise) and their dividers, or the expanded section is
+                        // clipped or padded.
+                        new Animation(v => itemsContainer.HeightRequest = v, 0, childItems.Count * ((Device.Idiom == TargetIdiom.Phone ? 100 : 50) + 1)).Commit(itemsContainer, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) =>
                         {
                             itemsContainer.IsVisible = true;
                         }, () => false);
