@@ -191,9 +191,9 @@ namespace BRINOFEN.Base.Models
 
 				var imgTapGestureRecognizer = new TapGestureRecognizer();
 				// The handler detaches itself first so repeated taps cannot start a second
-				// download while one is running. It is re-attached only when authorization fails;
-				// after a download attempt it stays detached for this view.
-				ImageTappedHandler += async (sender, e) =>
+				// download while one is running. It is attached again when authorization fails
+				// and when the run ends.
+				ImageTappedHandler = async (sender, e) =>
 				{
 					imgTapGestureRecognizer.Tapped -= ImageTappedHandler;
 
@@ -230,7 +230,7 @@ namespace BRINOFEN.Base.Models
 
 						// The counter resets only when the folder reads as downloaded after
 						// GetContent returns. Otherwise it keeps growing across loads.
-						if (contentFolder.IsDownloaded)
+						if (_contentRepository.GetFolderIsDownloaded(contentFolder.Id))
 						{
 							dictionary["DownloadAttemptsCount"] = 0;
 						}
@@ -241,6 +241,7 @@ namespace BRINOFEN.Base.Models
 					// This publishes 0 after navigating. This instance has already unsubscribed
 					// once progress reached 1, so its own bar is not rewound.
 					_eventAggregator.GetEvent<CurrentDownloadProgressEvent>().Publish(0);
+					imgTapGestureRecognizer.Tapped += ImageTappedHandler;
 				};
 
 				imgTapGestureRecognizer.Tapped += ImageTappedHandler;
@@ -408,7 +409,8 @@ namespace BRINOFEN.Base.Models
 							};
 
 							// On iPhone, the last node gets a 50 bottom margin. The same 50 is
-							// stored for the instance and added to every later expand height.
+							// stored for the instance and added to the expand height of the group
+							// holding the remembered last row.
 							if (Device.Idiom == TargetIdiom.Phone && Device.RuntimePlatform == Device.iOS && k == groups.Count)
 							{
 								groupBanner.Margin = new Thickness(0, 0, 0, 50);
@@ -551,15 +553,15 @@ namespace BRINOFEN.Base.Models
 									{
 										stack.Margin = new Thickness(0, 0, 0, 50);
 									}
-									// The collapse starts from item count times row height,
-									// including skipped items; for example, 4 items on a phone
-									// give 200 down to 0 over 180 ms. Every group uses the
-									// animation name "SimpleAnimation" on contentHollder, so
-									// starting one replaces any still running.
+									// The collapse starts from item count times row height plus
+									// its separator, including skipped items; for example, 4 items
+									// on a phone give 204 down to 0 over 180 ms. Each group
+									// animates on its own container, so starting one replaces only
+									// that group's animation still running.
 									new Animation(v =>
 									{
 										itemsContainer.HeightRequest = v;
-									}, childItems.Count * (Device.Idiom == TargetIdiom.Tablet ? 100 : 50), 0).Commit(contentHollder, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) =>
+									}, childItems.Count * ((Device.Idiom == TargetIdiom.Tablet ? 100 : 50) + 1), 0).Commit(itemsContainer, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) =>
 									{
 										itemsContainer.IsVisible = false;
 									}, () => false);
@@ -577,13 +579,14 @@ namespace BRINOFEN.Base.Models
 									// grows from nothing instead of flashing at full size.
 									itemsContainer.HeightRequest = 0;
 									itemsContainer.IsVisible = true;
-									// Expand target: compensation plus count times row height. For
-									// example, the last iPhone group with 4 items gets 50 + 200 =
-									// 250.
+									// Expand target: count times row height plus separator, and the
+									// compensation for the group holding the remembered last row.
+									// For example, the last iPhone group with 4 items gets 50 + 204
+									// = 254.
 									new Animation(v =>
 									{
 										itemsContainer.HeightRequest = v;
-									}, 0, lastItemHeightiPhoneCompensate + childItems.Count * (Device.Idiom == TargetIdiom.Tablet ? 100 : 50)).Commit(contentHollder, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) =>
+									}, 0, (childItems.Any(x => x.NodeId == lastNodeId) ? lastItemHeightiPhoneCompensate : 0) + childItems.Count * ((Device.Idiom == TargetIdiom.Tablet ? 100 : 50) + 1)).Commit(itemsContainer, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) =>
 									{
 										itemsContainer.IsVisible = true;
 									}, () => false);
@@ -686,6 +689,8 @@ namespace BRINOFEN.Base.Models
 				// shows instead, and the counter resets so the next load tries again.
 				if (!IsDownloaded)
 				{
+					if (!Application.Current.Properties.ContainsKey("DownloadAttemptsCount"))
+						Application.Current.Properties["DownloadAttemptsCount"] = 0;
 					if ((int)Application.Current.Properties["DownloadAttemptsCount"] < 3)
 					{
 						// Called with null sender and args. The handler reads neither.

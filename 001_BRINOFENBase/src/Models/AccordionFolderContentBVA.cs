@@ -157,8 +157,8 @@ namespace BRINOFEN.Base.Models
                                 {
                                     layoutParent.Margin = new Thickness(0, 0, 0, 50);
                                 }
-                                var divider = new Animation(v => itemsContainer.HeightRequest = v, childItems.Count * ((Device.Idiom == TargetIdiom.Tablet) ? 100 : 50), 0d);
-                                divider.Commit(this.contentMenu, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) => itemsContainer.IsVisible = false, () => false);
+                                var divider = new Animation(v => itemsContainer.HeightRequest = v, childItems.Count * (((Device.Idiom == TargetIdiom.Tablet) ? 100 : 60) + 1), 0d);
+                                divider.Commit(itemsContainer, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) => itemsContainer.IsVisible = false, () => false);
 
                             }
                             else
@@ -169,12 +169,12 @@ namespace BRINOFEN.Base.Models
                                 {
                                     ((StackLayout)s).Margin = new Thickness(0);
                                 }
-                                lastItemHeightiPhoneCompensate = 0;
                                 itemsContainer.HeightRequest = 0;
                                 itemsContainer.IsVisible = true;
-                                int nodeHeight = (Device.Idiom == TargetIdiom.Tablet) ? 100 : 50;
-                                var divider = new Animation(v => itemsContainer.HeightRequest = v, 0, lastItemHeightiPhoneCompensate + (childItems.Count * nodeHeight));
-                                divider.Commit(this.contentMenu, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) => itemsContainer.IsVisible = true, () => false);
+                                // Each child row is 60 (100 on tablets) high plus its 1-pixel separator.
+                                int nodeHeight = ((Device.Idiom == TargetIdiom.Tablet) ? 100 : 60) + 1;
+                                var divider = new Animation(v => itemsContainer.HeightRequest = v, 0, (childItems.Any(x => x.NodeId == lastNodeId) ? lastItemHeightiPhoneCompensate : 0) + (childItems.Count * nodeHeight));
+                                divider.Commit(itemsContainer, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) => itemsContainer.IsVisible = true, () => false);
                             }
                         };
 

@@ -215,6 +215,8 @@ namespace BRINOFEN.Base.Models
         {
             // Automatic retry limit. Counts 0, 1 and 2 start a download, and each run adds one. At
             // 3 or more the failure text is shown instead.
+            if (!Application.Current.Properties.ContainsKey("DownloadAttemptsCount"))
+                Application.Current.Properties["DownloadAttemptsCount"] = 0;
             if ((int)Application.Current.Properties["DownloadAttemptsCount"] < 3)
             {
                 // Sender and args are null, which the handler never reads.
@@ -340,9 +342,9 @@ namespace BRINOFEN.Base.Models
             // Attach tap action to cover image
             TapGestureRecognizer imgTapGestureRecognizer = new TapGestureRecognizer(); ;
             // The handler first detaches itself from the recognizer, so taps during the awaited
-            // authorization or download start no second run. Only the path where authorization is
-            // refused attaches it again.
-            ImageTappedHandler += async (s, e) =>
+            // authorization or download start no second run. It is attached again where
+            // authorization is refused and when the run ends.
+            ImageTappedHandler = async (s, e) =>
             {
                 imgTapGestureRecognizer.Tapped -= ImageTappedHandler;
                 if (!contentFolder.IsDownloaded)
@@ -382,7 +384,7 @@ namespace BRINOFEN.Base.Models
                     }
 
                     // Reset download count
-                    if (contentFolder.IsDownloaded)
+                    if (_contentRepository.GetFolderIsDownloaded(contentFolder.Id))
                     {
                         Application.Current.Properties["DownloadAttemptsCount"] = 0;
                     }
@@ -393,6 +395,7 @@ namespace BRINOFEN.Base.Models
 
                 // Flush progress bar
                 _eventAggregator.GetEvent<CurrentDownloadProgressEvent>().Publish(0);
+                imgTapGestureRecognizer.Tapped += ImageTappedHandler;
             };
             imgTapGestureRecognizer.Tapped += ImageTappedHandler;
             imgCover.GestureRecognizers.Add(imgTapGestureRecognizer);
@@ -712,15 +715,15 @@ namespace BRINOFEN.Base.Models
                                 sl.Margin = new Thickness(0, 0, 0, 50);
                             }
 
-                            // The collapse runs from count × row height down to 0. Example: 6
-                            // children on a phone animate from 300 to 0 over 180 ms in 16 ms
-                            // frames.
-                            Animation animation = new Animation(v => itemsContainer.HeightRequest = v, (childItems.Count) * (Device.Idiom == TargetIdiom.Tablet ? 100 : 50), 0, null, null);
+                            // The collapse runs from count × (row height + separator) down to 0.
+                            // Example: 6 children on a phone animate from 306 to 0 over 180 ms in
+                            // 16 ms frames.
+                            Animation animation = new Animation(v => itemsContainer.HeightRequest = v, (childItems.Count) * ((Device.Idiom == TargetIdiom.Tablet ? 100 : 50) + 1), 0, null, null);
 
-                            // Every group animates under the same name on contentMenu, so a new
-                            // tap on any group replaces an animation still running. The finished
-                            // callback is what actually hides the items.
-                            contentMenu.Animate("SimpleAnimation", animation, 16, 180, Easing.Linear, (v, c) => itemsContainer.IsVisible = false, () => false);
+                            // Each group animates on its own items container, so a new tap on a
+                            // group replaces only that group's animation still running. The
+                            // finished callback is what actually hides the items.
+                            itemsContainer.Animate("SimpleAnimation", animation, 16, 180, Easing.Linear, (v, c) => itemsContainer.IsVisible = false, () => false);
                         }
                         else
                         {
@@ -732,15 +735,15 @@ namespace BRINOFEN.Base.Models
                             {
                                 sl.Margin = new Thickness(0);
                             }
-                            lastItemHeightiPhoneCompensate = 0;
                             // Starting from height 0 before showing the container makes it grow in
                             // rather than appear at full size.
                             itemsContainer.HeightRequest = 0;
                             itemsContainer.IsVisible = true;
 
-                            Animation animation = new Animation(v => itemsContainer.HeightRequest = v, 0, lastItemHeightiPhoneCompensate + (childItems.Count) * (Device.Idiom == TargetIdiom.Tablet ? 100 : 50), null, null);
+                            // Only the group holding the last item makes room for its margin.
+                            Animation animation = new Animation(v => itemsContainer.HeightRequest = v, 0, (childItems.Any(x => x.NodeId == lastNodeId) ? lastItemHeightiPhoneCompensate : 0) + (childItems.Count) * ((Device.Idiom == TargetIdiom.Tablet ? 100 : 50) + 1), null, null);
 
-                            contentMenu.Animate("SimpleAnimation", animation, 16, 180, Easing.Linear, (v, c) => itemsContainer.IsVisible = true, () => false);
+                            itemsContainer.Animate("SimpleAnimation", animation, 16, 180, Easing.Linear, (v, c) => itemsContainer.IsVisible = true, () => false);
                         }
                     };
                     groupContainer.GestureRecognizers.Add(gesturesRecognizer);
