@@ -194,8 +194,8 @@ namespace BRINOFEN.Base.Models
             ImageTappedHandler = async (sender, e) =>
             {
                 // The handler detaches itself before any await, so repeated taps on the image,
-                // cover layout or overlay cannot start a second download. The offline and
-                // refused-authorization paths re-attach it.
+                // cover layout or overlay cannot start a second download. It is re-attached when
+                // the run ends, offline or with authorization refused too.
                 tapGestureRecognizer.Tapped -= ImageTappedHandler;
 
                 if (!issueFolder.IsDownloaded)
@@ -226,6 +226,7 @@ namespace BRINOFEN.Base.Models
                 // Publishing 0 also reaches every other subscriber of this event, and through
                 // UpdateDownloadProgress it animates this widget's bar back to empty.
                 _eventAggregator.GetEvent<CurrentDownloadProgressEvent>().Publish(0);
+                tapGestureRecognizer.Tapped += ImageTappedHandler;
                 return;
             };
             
