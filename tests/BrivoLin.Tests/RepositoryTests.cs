@@ -70,6 +70,10 @@ namespace BrivoLin.Tests
             Assert.Equal(12, Repo.GetCurrentDBVersion());
             Assert.False((bool)App.Properties["IsDataMigrationInProgress"]);
             Assert.Null(Repo.GetQuestionForId("28"));
+            Repo.ExecuteSQLCommand("UPDATE Settings SET Value = 1 WHERE Key = 'DataBaseVersion'"); // a device on version 1
+            Assert.True(new MigrationManager(Repo).ExecuteMigrationScripts());
+            Assert.Equal(12, Repo.GetCurrentDBVersion());
+            Assert.False((bool)App.Properties["IsDataMigrationInProgress"]);
             Assert.Equal(StandInServer.Url, Repo.GetSettingsForKey("CDNUrl").Value);
             Assert.Contains("Reading an issue", Repo.GetSettingsForKey("HelpPageJson").Value);
 

@@ -24,8 +24,9 @@ namespace BRINOFEN.Base.Services
         /// <returns></returns>
         public bool ExecuteMigrationScripts()
         {
-            // This flag stays true until a branch finds nothing left to run. Only version 0 and
-            // the final fall-through reset it, so a step that throws outside a try leaves it set.
+            // This flag stays true until a branch finds nothing left to run. Only version 0, a
+            // failed version 3 step and the final fall-through reset it, so a step that throws
+            // outside a try leaves it set.
             Application.Current.Properties["IsDataMigrationInProgress"] = true;
             // Check current version
             int currentDBVersion = _contentRepository.GetCurrentDBVersion();
@@ -56,8 +57,8 @@ namespace BRINOFEN.Base.Services
                 {
 
                 }
-                // This branch does not call the method again, so a version 1 database stops at 2
-                // until the migration runs a second time.
+                // Recursive call to make sure any subsequent migration scripts run
+                ExecuteMigrationScripts();
                 return true;
             }
             else if (currentDBVersion == 2) // Version 2.0 is installed, migrate to 3.0
@@ -117,8 +118,8 @@ namespace BRINOFEN.Base.Services
 
                     String SQLInsertFormQuestion12 = @"INSERT INTO FormQuestion (Id, InputType, QuestionText)
                                                    VALUES (12, 'LongText', 'Please give the contact details of your peer on this occasion')";
-                   // A plain INSERT fails if id 12 already exists. That exception jumps to the
-                   // catch and skips the rest of this block, including the version update.
+                   // A plain INSERT fails if id 12 already exists. ExecuteSQLCommand then returns
+                   // false without throwing, and the rest of this block still runs.
                    _contentRepository.ExecuteSQLCommand(SQLInsertFormQuestion12);
 
                     // Insert FormQuestion with Id 13
@@ -196,13 +197,14 @@ namespace BRINOFEN.Base.Services
                 }
                 catch (Exception ex)
                 {
-
+                    // The version stays 3, so this step runs again at the next start, not at once
+                    // in a loop; the cause is kept in the settings.
+                    _contentRepository.LogError("MigrationError", ex.Message);
+                    Application.Current.Properties["IsDataMigrationInProgress"] = false;
+                    return false;
                 }
                 // Recursive call to make sure any subsequent migration scripts run
                 ExecuteMigrationScripts();
-                // The recursive call re-reads the version. If it is still 3 after a failure, the
-                // same branch runs again, so a statement that fails every time keeps this branch
-                // repeating.
                 return false;
             }
             else if (currentDBVersion == 4) // Version 4.0 is installed, migrate to 5.0
@@ -412,8 +414,8 @@ namespace BRINOFEN.Base.Services
                 return false;
             }
             // This is reached only when no branch matches, which means the newest schema is
-            // installed or the version is unknown. Only here, and at version 0, is the in-progress
-            // flag cleared.
+            // installed or the version is unknown. Only here, at version 0 and after a failed
+            // version 3 step is the in-progress flag cleared.
             Application.Current.Properties["IsDataMigrationInProgress"] = false;
             return false;
         }
