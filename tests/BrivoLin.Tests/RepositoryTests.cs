@@ -142,6 +142,12 @@ namespace BrivoLin.Tests
             Assert.Equal("Home", Repo.GetParentFolderNameForNodeId(Spring));
             Assert.False(Repo.GetFolderIsDownloaded(Spring));
             Assert.Empty(Repo.GetMenuChildItems(Spring));
+            using (var writer = Xamarin.Forms.DependencyService.Get<ISQLiteService>().GetConnection())
+            {
+                writer.Execute("BEGIN IMMEDIATE"); // another writer holds the database, so the SQL fails
+                Assert.False(Run(App.ContentManager.GetContent(Spring)));
+            }
+            Assert.False(Repo.GetFolderIsDownloaded(Spring));
 
             Assert.True(Run(App.ContentManager.GetContent(Spring)));
 

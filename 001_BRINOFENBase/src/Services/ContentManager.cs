@@ -141,8 +141,7 @@ namespace BRINOFEN.Base.Services
 
             if (!fileResponse.Contains("Error:"))
             {
-                await HandleRetrievedData(true, true);
-                dataStored = true;
+                dataStored = await HandleRetrievedData(true, true);
             }
 
             _eventAggregator.GetEvent<CurrentDownloadProgressEvent>().Publish(1);
@@ -213,12 +212,18 @@ namespace BRINOFEN.Base.Services
                 overrideContentType = ContentPublishingType.IssueBased;
             }
 
-            HttpService httpService = new HttpService(_errorLog, _contentRepository);
-            string fileResponse = await httpService.DownloadFilePost(checkContentUrl, overrideContentType, _dbVersion, parentId);
-
-            if (!fileResponse.Contains("Error:"))
+            try
             {
-                bool dataStored = await HandleRetrievedData(true, true);
+                HttpService httpService = new HttpService(_errorLog, _contentRepository);
+                string fileResponse = await httpService.DownloadFilePost(checkContentUrl, overrideContentType, _dbVersion, parentId);
+
+                if (!fileResponse.Contains("Error:"))
+                {
+                    bool dataStored = await HandleRetrievedData(true, true);
+                }
+            }
+            catch (Exception)
+            {
             }
 
             _eventAggregator.GetEvent<ReloadCarouselContentEvent>().Publish(true);
@@ -253,7 +258,8 @@ namespace BRINOFEN.Base.Services
                 structureNodesBacup = await DeleteStructureNodesForUpdatingIssuesAndReturnThemAsBackup(downloadsFolder, syncDBSQLClearIssuesToUpdate);
             }
 
-            if (!await ExecuteQSLCommandsTransaction(downloadsFolder, sqlCommandsFileName))
+            bool dataStored = await ExecuteQSLCommandsTransaction(downloadsFolder, sqlCommandsFileName);
+            if (!dataStored)
             {
                 if (isUpdate && (bool)Application.Current.Resources["SupportFlatPlan"])
                 {
@@ -274,7 +280,7 @@ namespace BRINOFEN.Base.Services
                 }
             }
 
-            return true;
+            return dataStored;
         }
 
         private bool RevertStructureNodesForUpdatingIssues(List<Structure> successfullyExecutedSQLCommands)
