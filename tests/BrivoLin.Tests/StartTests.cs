@@ -31,6 +31,10 @@ namespace BrivoLin.Tests
 
             TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel);
             Assert.True(string.IsNullOrEmpty(MXRepo.Repository.GetRootNodeId()));
+
+            new TestDevice().Start(server: "http://127.0.0.1:1"); // online, but no server answers: the download gives up
+            TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel, 40);
+            Assert.True(string.IsNullOrEmpty(MXRepo.Repository.GetRootNodeId()));
         }
 
         [Fact]

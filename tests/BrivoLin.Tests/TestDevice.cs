@@ -23,12 +23,12 @@ namespace BrivoLin.Tests
 
         public Device Device { get; private set; }
 
-        public TestDevice Start(bool online = true)
+        public TestDevice Start(bool online = true, string server = null)
         {
             ConnectivityManager.AirplaneMode = !online;
             Forms.AlertResponder = null;
             typeof(MXRepo).GetField("repository", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            Device = new Device(StorageDir, StandInServer.Url);
+            Device = new Device(StorageDir, server ?? StandInServer.Url);
             Device.Start();
             return this;
         }

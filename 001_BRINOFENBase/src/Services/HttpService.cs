@@ -39,7 +39,7 @@ namespace BRINOFEN.Base.Services
                 if (result.Contains("Error: "))
                     await Task.Delay(4000);
 
-            } while (result.Contains("Error: "));
+            } while (result.Contains("Error: ") && retries < 3);
 
             
 
@@ -297,7 +297,7 @@ namespace BRINOFEN.Base.Services
             try
             {
                 client = new HttpClient();
-                var payloadContent = new StringContent(jsonObject.ToString(), Encoding.UTF8, "application/json");
+                var payloadContent = new StringContent(jsonObject?.ToString() ?? string.Empty, Encoding.UTF8, "application/json");
 
 
                 using (var response = await client.PostAsync(URL, payloadContent))
