@@ -253,7 +253,7 @@ namespace BrivoLin.Tests
             {
                 user.UserId,
                 UserContent = new[] { new { Id = 0, ArticleId = Welcome, user.UserId, CpdGuid = tablet, ContentType = "PeerDiscussion",
-                    Name = "From the tablet", UpdateDate = DateTime.UtcNow.AddMinutes(1), Content = new[] { new { Id = "1", Question = "Title", Answer = "From the tablet" } } } }
+                    Name = "From the tablet", UpdateDate = DateTime.UtcNow.AddMinutes(1), Content = new[] { new { Id = "1", Question = "Title", Answer = "From the tablet: Error in a dose" } } } }
             });
             App.UserDataManager.SyncUserData();
             TestDevice.RunUntil(() => Repo.GetUserContentOfTypeForArticleId(Welcome, FormType.PeerDiscussion)?.CpdGuid == tablet);

@@ -189,9 +189,9 @@ namespace BRINOFEN.Base.Services.UserData
         /// </summary>
         protected virtual async void StoreUserContent(string userContentresult)
         {
-            // The server reply is a plain string, so a body containing "Error" is taken as a
-            // failed request and ignored.
-            if (string.IsNullOrWhiteSpace(userContentresult) || userContentresult.Contains("Error"))
+            // The server reply is a plain string; HttpService answers a failed request with
+            // "Error: ...", which is ignored.
+            if (string.IsNullOrWhiteSpace(userContentresult) || userContentresult.StartsWith("Error:"))
             {
                 return;
             }

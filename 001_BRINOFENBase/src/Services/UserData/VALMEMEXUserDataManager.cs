@@ -175,21 +175,20 @@ namespace BRINOFEN.Base.Services.UserData
 
 
     /// <summary>
-    /// Replaces the user's local records with the server's: everything is deleted first, so a parse
-    /// failure after that leaves no records.
+    /// Replaces the user's local records with the server's: they are deleted once the reply has
+    /// parsed, so a reply that does not parse leaves them.
     /// </summary>
     protected override async void StoreUserContent(string userContentresult)
         {
-            if (string.IsNullOrWhiteSpace(userContentresult) || userContentresult.Contains("Error"))
+            if (string.IsNullOrWhiteSpace(userContentresult) || userContentresult.StartsWith("Error:"))
             {
                 return;
             }
 
-            CleanupAllCurrentUserContent();
-
             try
             {
                 TimeStampedUserContent stampAndUserContent = JsonConvert.DeserializeObject<TimeStampedUserContent>(userContentresult);
+                CleanupAllCurrentUserContent();
 
                 var currentUserId  = _contentRepository.GetCurrentUserId();
 
