@@ -71,14 +71,14 @@ namespace BRINOFEN.Base.Services
             {
                 // The last space within the first line is turned into a line break. The result is
                 // then cut to two line lengths and "..." is added. If there is no space, trimIndex
-                // is -1 and Remove throws.
+                // is -1 and the title is cut without a line break.
                 int trimIndex = title.Substring(0, linelength).LastIndexOf(' ');
-                menuTitle = title.Remove(trimIndex, 1).Insert(trimIndex, "\n").Substring(0, totalLineLength) + "...";
+                menuTitle = (trimIndex < 0 ? title : title.Remove(trimIndex, 1).Insert(trimIndex, "\n")).Substring(0, totalLineLength) + "...";
             }
             else
             {
                 int trimIndex = title.Substring(0, linelength).LastIndexOf(' ');
-                menuTitle = title.Remove(trimIndex, 1).Insert(trimIndex, "\n");
+                menuTitle = trimIndex < 0 ? title : title.Remove(trimIndex, 1).Insert(trimIndex, "\n");
             }
 
             return menuTitle;
