@@ -104,6 +104,27 @@ namespace BrivoLin.Tests
             Assert.Equal("https://members.example/events", ((UrlWebViewSource)Forms.CurrentPage.FindByName<WebView>("webView").Source).Url);
             Back(() => ViewModel<ExternalWebContentPageViewModel>().ClosePage.Execute());
 
+            // In the publisher's app a publisher link carries the member's token after its own query, and no
+            // analytics event carries the token; other links open as given.
+            var root = Application.Current.Resources["RootParentId"];
+            Application.Current.Resources["RootParentId"] = "DED61579-D9E8-470D-862E-0EF88E9283E4";
+            Application.Current.Properties["UserAccessToken"] = "tok+1";
+            var console = new StringWriter();
+            var screen = Console.Out;
+            Console.SetOut(console);
+            foreach (var (link, shown) in new[] { ("https://www.jalberex.com/doi?id=7", "https://www.jalberex.com/doi?id=7&login=tok%2B1"),
+                ("https://members.example/events", "https://members.example/events") })
+            {
+                article.SendLinkClicked(link);
+                TestDevice.RunUntil(() => Forms.CurrentPage is ExternalWebContentPage);
+                Assert.Equal(shown, ViewModel<ExternalWebContentPageViewModel>().SourceUrl);
+                Back(() => ViewModel<ExternalWebContentPageViewModel>().ClosePage.Execute());
+            }
+            Console.SetOut(screen);
+            Assert.Contains("item_id=https://www.jalberex.com/doi?id=7", console.ToString());
+            Assert.DoesNotContain("login=", console.ToString());
+            (Application.Current.Resources["RootParentId"], Application.Current.Properties["UserAccessToken"]) = (root, null);
+
             article.SendLinkClicked("file:///Images/videoLink=https://media.members.example/talk.mp4");
             TestDevice.RunUntil(() => Forms.CurrentPage is VideoPlayerPage);
             Assert.Equal("https://media.members.example/talk.mp4", ((UriVideoSource)ViewModel<VideoPlayerPageViewModel>().VideoSource).Uri);

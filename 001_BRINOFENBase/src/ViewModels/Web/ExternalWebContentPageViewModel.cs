@@ -105,22 +105,21 @@ namespace BRINOFEN.Base.ViewModels.Web
                     var url = (string)parameters["url"];
 
                     // Only for this one root parent id, publisher links get the stored user access
-                    // token added as a "login" query parameter, with "[amp]" turned back into "&"
-                    // first. In that branch SourceUrl is not assigned for any other link.
-                    if (Application.Current.Resources["RootParentId"] == (object)"DED61579-D9E8-470D-862E-0EF88E9283E4")
+                    // token added, escaped, as a "login" query parameter after any query of their
+                    // own, with "[amp]" turned back into "&" first. Every other link opens as given.
+                    if ((string)Application.Current.Resources["RootParentId"] == "DED61579-D9E8-470D-862E-0EF88E9283E4"
+                        && IsPublisherLink(url.Replace("[amp]", "&")) && Application.Current.Properties.ContainsKey("UserAccessToken"))
                     {
-                        if (IsPublisherLink(url.Replace("[amp]", "&")) && Application.Current.Properties.ContainsKey("UserAccessToken"))
-                        {
-                            SourceUrl = ((string)parameters["url"]).Replace("[amp]", "&") + "?login=" + (Application.Current.Properties["UserAccessToken"])?.ToString();
-                        }
+                        var link = url.Replace("[amp]", "&");
+                        SourceUrl = link + (link.Contains("?") ? "&" : "?") + "login=" + System.Uri.EscapeDataString(System.Convert.ToString(Application.Current.Properties["UserAccessToken"]));
                     }
                     else
                     {
                         SourceUrl = (string)parameters["url"];
                     }
 
-                    // The event records SourceUrl, so it has to run after the assignments above.
-                    PushEvent();
+                    // The event records the link as given, never the user's token.
+                    PushEvent(url);
 
                     LoaderMessage = "Loading...";
 
@@ -192,13 +191,13 @@ namespace BRINOFEN.Base.ViewModels.Web
         }
 
         /// <summary>
-        /// The event value is SourceUrl at call time, tagged with the repository's current user id.
+        /// The event value is the opened link, tagged with the repository's current user id.
         /// </summary>
-        private void PushEvent()
+        private void PushEvent(string link)
         {
             var analyticsEvent = new AnalyticsEvent();
             analyticsEvent.Key = "open_link";
-            analyticsEvent.Value = SourceUrl;
+            analyticsEvent.Value = link;
             analyticsEvent.UserInfoKey = "user_authentication_id";
             analyticsEvent.UserInfoValue = contentRepository.GetCurrentUserId();
             analytics.PushNavigationEvent(analyticsEvent);
