@@ -168,6 +168,11 @@ namespace BrivoLin.Tests
             Assert.Equal("Panel: the year ahead", player.Title);
             Assert.True(player.MediaPlayerItems[1].IsCurrent && !player.MediaPlayerItems[0].IsCurrent);
             Assert.StartsWith(StandInServer.Url + "/tracks/606950002/stream", ((UriVideoSource)player.VideoSource).Uri);
+
+            // A track with no artwork plays too.
+            player.MediaPlayerItems[0].ImageUrl = null;
+            Tap(0);
+            Assert.Equal(("Opening address", null), (player.Title, player.CoverArtwork));
         }
 
         [Fact]

@@ -146,9 +146,9 @@ namespace BRINOFEN.Base.ViewModels
                 Title = (string)parameters["title"];
                 CoverArtwork = (string) parameters["imageUrl"];
                 var playlistId = (string) parameters["id"];
-                // This request has no limit or linked_partitioning query, unlike the default
-                // playlist request.
-                var playlistUrl = PodcastDomain.Get(_contentRepository) + "/playlists/" + playlistId + "/tracks?client_id=YOUR_SOUNDCLOUD_CLIENT_ID";
+                // This request has no limit, unlike the default playlist request; linked_partitioning
+                // asks for the paged form (collection, next_href) that GetPlaylists reads.
+                var playlistUrl = PodcastDomain.Get(_contentRepository) + "/playlists/" + playlistId + "/tracks?client_id=YOUR_SOUNDCLOUD_CLIENT_ID&linked_partitioning=1";
                 MediaPlayerItems.AddRange(await GetPlaylists(playlistUrl));
                 
             }
@@ -195,9 +195,9 @@ namespace BRINOFEN.Base.ViewModels
 
             var playerItem = MediaPlayerItems.FirstOrDefault(x => x.Id == id);
             playerItem.IsCurrent = true;
-            // Example: ".../abc-large.jpg" becomes ".../abc-t500x500.jpg". A null ImageUrl throws
-            // here.
-            CoverArtwork = playerItem.ImageUrl.Replace("large", "t500x500");
+            // Example: ".../abc-large.jpg" becomes ".../abc-t500x500.jpg". A track with no artwork
+            // has no cover.
+            CoverArtwork = playerItem.ImageUrl?.Replace("large", "t500x500");
             Title = playerItem.Title;
             VideoSource= VideoSource.FromUri(songUrl);
             AreTransportControlsEnabled = true;
