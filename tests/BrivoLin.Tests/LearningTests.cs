@@ -193,6 +193,16 @@ namespace BrivoLin.Tests
             form.SaveItems.Execute();
             Shown<MasterCarousel>();
             Assert.Equal(lastYear.ToString("yyyy-MM-dd"), Answer(Repo.GetUserContentOfTypeForArticleId(Welcome, FormType.PeerDiscussion), "14"));
+
+            // Going to the article saves the entry, its date warning answered, before the form is left.
+            carousel.OpenLearningOptions.Execute();
+            Shown<CpdOptionsPage>();
+            form = OpenForm(() => Vm<CpdOptionsPageViewModel>().OpenPeerDiscussion.Execute(), "Peer discussion");
+            TestDevice.RunUntil(() => form.CanBeDeleted);
+            Tap("14", lastYear.AddDays(1));
+            form.GoToArticle.Execute();
+            Shown<MasterCarousel>();
+            Assert.Equal(lastYear.AddDays(1).ToString("yyyy-MM-dd"), Answer(Repo.GetUserContentOfTypeForArticleId(Welcome, FormType.PeerDiscussion), "14"));
         }
 
         static McqResultPageViewModel TakeTest(params bool[] answers)

@@ -400,7 +400,7 @@ namespace BRINOFEN.Base.ViewModels
             // navigation still goes ahead.
             try
             {
-                SaveUserContent();
+                await SaveUserContent();
             }
             catch (Exception e)
             {
