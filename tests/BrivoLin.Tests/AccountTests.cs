@@ -242,6 +242,13 @@ namespace BrivoLin.Tests
             SignIn(AuthReply(Member, MemberPass));
             TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel && User?.IsAuthorized == true);
             Assert.Equal("Member", User.LoginType);
+
+            // A reply cut off before its closing div is posted to the error log.
+            Open<CBBCLoginPageViewModel>("CBBCLoginPage");
+            ((Grid)((ContentPage)Forms.CurrentPage).Content).Children.OfType<MXWebView>().Single()
+                .SendLinkClicked("<html><body><div id=\"authresponse\" style=\"display:none;\">\n{\"UserId\":");
+            using var client = new HttpClient();
+            TestDevice.RunUntil(() => client.GetStringAsync(StandInServer.Url + "/appservice/log.aspx").Result.Contains("CBBCLoginPage.SourceReceivedEventHandler"));
         }
 
         [Fact]

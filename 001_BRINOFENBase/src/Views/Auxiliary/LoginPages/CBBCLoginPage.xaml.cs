@@ -44,13 +44,14 @@ namespace BRINOFEN.Base.Views.Auxiliary.LoginPages
 					// is ignored.
 					var start = args.Link.IndexOf(stringToFind) + stringToFind.Length;
 					var end = args.Link.IndexOf("</div>", start);
-					// If no closing div follows, end is -1 and Substring throws. The empty catch
-					// then drops the token without reporting it.
+					// If no closing div follows, end is -1 and Substring throws. The catch then
+					// posts the error through the view model's error log.
 					var result = args.Link.Substring(start, end - start).Trim();
 					ViewModel.CheckUserValidationSecret(result);
 				}
-				catch (Exception)
+				catch (Exception e)
 				{
+					ViewModel._errorLog.PostErrorMessage(ViewModel._contentRepository, e.Message, e.StackTrace);
 				}
 			}
 		}
