@@ -178,6 +178,13 @@ namespace BRINOFEN.Base.ViewModels.MasterDetailRoot
             }
             catch (Exception ex)
             {
+                // A failed download leaves the page as a finished one does: the slideshow's Close
+                // button, or with no slideshow the page itself, moves on.
+                IsDownloadingInitialContent = false;
+                if (!IsWizardDisplayed)
+                {
+                    DoGoToRoot();
+                }
                 await _errorLog.PostErrorMessage(_contentRepository, ex.Message, ex.StackTrace);
             }
         }
