@@ -37,8 +37,9 @@ namespace BRINOFEN.Base.Models.User
             }
             set
             {
-                // Strings are stored as given, and anything else is stored as its JSON.
-                if (value.GetType() == typeof(string))
+                // Strings are stored as given (null clears the content), and anything else is
+                // stored as its JSON.
+                if (value == null || value.GetType() == typeof(string))
                     content = value?.ToString();
                 else
                     content = JsonConvert.SerializeObject(value);
