@@ -18,11 +18,6 @@ namespace BRINOFEN.Base.ViewModels
 
         #region Properties
 
-        /// <summary>
-        /// Hides the PropertyChanged declared by BindableBase. Position raises this event only.
-        /// </summary>
-        public new event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
-
         private int position;
         public int Position
         {
@@ -32,8 +27,7 @@ namespace BRINOFEN.Base.ViewModels
             }
             set
             {
-                position = value;
-                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(Position)));
+                SetProperty(ref position, value);
             }
         }
 
