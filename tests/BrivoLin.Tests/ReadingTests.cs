@@ -24,6 +24,7 @@ namespace BrivoLin.Tests
     {
         internal const string Spring = "3f2b8c1e-6a4d-4e8b-9c2f-1a7d5e9b0c41", Summer = "8d4e1f7a-2b3c-4d5e-a6f7-9b0c1d2e3f45";
         const string Guidance = "a7b8c9d0-1e2f-4a3b-8c4d-5e6f7a8b9c02";
+        const string EventsLink = "https://members.example/events?month=june&city=leeds", TalkLink = "https://media.members.example/talk.mp4?start=30&quality=hd";
 
         static T ViewModel<T>() => (T)Forms.CurrentPage.BindingContext;
         static MasterCarouselViewModel Carousel => ViewModel<MasterCarouselViewModel>();
@@ -72,6 +73,8 @@ namespace BrivoLin.Tests
             Start();
             SignIn();
             Download(Spring);
+            // A last page of a kind this app has no page for (from a newer pack) does not stop the issue opening.
+            MXRepo.Repository.ExecuteSQLCommand($"INSERT INTO Structure (Id, ParentId, NodeId, TableName, SortOrder) VALUES ('quiz-1', '{Spring}', 'quiz-1', 'Quiz', 99)");
             OpenIssue(Spring);
 
             Assert.Contains("<h1>Welcome to BrivoLin</h1>", ArticleHtml);
@@ -99,14 +102,14 @@ namespace BrivoLin.Tests
             var article = Article;
             void Back(Action close) { close(); TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel); }
 
-            article.SendLinkClicked("https://members.example/events");
+            article.SendLinkClicked(EventsLink);
             TestDevice.RunUntil(() => Forms.CurrentPage is ExternalWebContentPage);
-            Assert.Equal("https://members.example/events", ((UrlWebViewSource)Forms.CurrentPage.FindByName<WebView>("webView").Source).Url);
+            Assert.Equal(EventsLink, ((UrlWebViewSource)Forms.CurrentPage.FindByName<WebView>("webView").Source).Url);
             Back(() => ViewModel<ExternalWebContentPageViewModel>().ClosePage.Execute());
 
-            article.SendLinkClicked("file:///Images/videoLink=https://media.members.example/talk.mp4");
+            article.SendLinkClicked("file:///Images/videoLink=" + TalkLink);
             TestDevice.RunUntil(() => Forms.CurrentPage is VideoPlayerPage);
-            Assert.Equal("https://media.members.example/talk.mp4", ((UriVideoSource)ViewModel<VideoPlayerPageViewModel>().VideoSource).Uri);
+            Assert.Equal(TalkLink, ((UriVideoSource)ViewModel<VideoPlayerPageViewModel>().VideoSource).Uri);
             Back(() => ViewModel<VideoPlayerPageViewModel>().ClosePage.Execute());
 
             article.SendLinkClicked("file:///Images/imageGalleryHref=img-welcome");
@@ -217,7 +220,18 @@ namespace BrivoLin.Tests
             TestDevice.RunUntil(() => search.SearchResultSummary == "Results for \"guidance\"");
             Tap(OnScreen.OfType<Label>().Single(l => l.Text == "Guidance update: safe practice"));
             TestDevice.RunUntil(() => Forms.CurrentPage is SearchResultDisplayPage);
-            Assert.Contains("<h1>Guidance update: safe practice</h1>", ((HtmlWebViewSource)OnScreen.OfType<MXWebView>().Single().Source).Html);
+            var found = OnScreen.OfType<MXWebView>().Single();
+            Assert.Contains("<h1>Guidance update: safe practice</h1>", ((HtmlWebViewSource)found.Source).Html);
+            found.SendLinkClicked(EventsLink);
+            TestDevice.RunUntil(() => Forms.CurrentPage is ExternalWebContentPage);
+            Assert.Equal(EventsLink, ViewModel<ExternalWebContentPageViewModel>().SourceUrl);
+            ViewModel<ExternalWebContentPageViewModel>().ClosePage.Execute();
+            TestDevice.RunUntil(() => Forms.CurrentPage is SearchResultDisplayPage);
+            found.SendLinkClicked("file:///Images/videoLink=" + TalkLink);
+            TestDevice.RunUntil(() => Forms.CurrentPage is VideoPlayerPage);
+            Assert.Equal(TalkLink, ((UriVideoSource)ViewModel<VideoPlayerPageViewModel>().VideoSource).Uri);
+            ViewModel<VideoPlayerPageViewModel>().ClosePage.Execute();
+            TestDevice.RunUntil(() => Forms.CurrentPage is SearchResultDisplayPage);
             Click("Go to article");
             TestDevice.RunUntil(() => Forms.CurrentPage is MasterCarousel && Carousel.Position == 1 && Carousel.Title == "Spring 2024");
         }

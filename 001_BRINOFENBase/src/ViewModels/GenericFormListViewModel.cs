@@ -75,7 +75,7 @@ namespace BRINOFEN.Base.ViewModels
             }
 
             Application.Current.Properties["textEditorOpen"] = true;
-            var parameters = new NavigationParameters($"id={questionIdAndText.Id}&text={questionIdAndText.Text}");
+            var parameters = new NavigationParameters($"id={questionIdAndText.Id}&text={System.Uri.EscapeDataString(questionIdAndText.Text ?? string.Empty)}");
             _navigationService.NavigateAsync("TextEditorPage", parameters);
         }
 

@@ -402,7 +402,14 @@ namespace BRINOFEN.Base.ViewModels
             // no issue analytics event.
             if (!isRoot)
             {
-                await CollectChildNodesGeneric(nodeId, carouselItems);
+                try
+                {
+                    await CollectChildNodesGeneric(nodeId, carouselItems);
+                }
+                catch (Exception ex)
+                {
+                    await _errorLog.PostErrorMessage(_contentRepository, "There was a problem collecting the folder's pages: " + ex.Message, ex.StackTrace);
+                }
 
                 // The back cover is appended last, and only for folders that have a parent folder.
                 if ((bool)Application.Current.Resources["addLastPageWidget"])
@@ -697,7 +704,7 @@ namespace BRINOFEN.Base.ViewModels
                 && (bool)Application.Current.Properties["IsSearchResultDisplayPageOpen"])
                 return;
 
-            var parameters = new NavigationParameters($"videoLink={videoLink}");
+            var parameters = new NavigationParameters($"videoLink={Uri.EscapeDataString(videoLink)}");
             await _navigationService.NavigateAsync("VideoPlayerPage", parameters);
         }
 
@@ -725,7 +732,7 @@ namespace BRINOFEN.Base.ViewModels
                 && (bool)Application.Current.Properties["IsSearchResultDisplayPageOpen"])
                 return;
 
-            var parameters = new NavigationParameters($"url={externalContentUrl}");
+            var parameters = new NavigationParameters($"url={Uri.EscapeDataString(externalContentUrl)}");
             _navigationService.NavigateAsync("ExternalWebContentPage", parameters);
         }
 
@@ -902,7 +909,7 @@ namespace BRINOFEN.Base.ViewModels
                 foreach (var item in UserContents)
                 {
                     // is notes
-                    if (item.ContentType.Equals(FormType.NotesBookmarks.ToString()))
+                    if (item.ContentType == FormType.NotesBookmarks.ToString())
                     {
                         ArticleHasNote = true;
                     }
@@ -953,6 +960,7 @@ namespace BRINOFEN.Base.ViewModels
             var articleId = Items.ElementAt(Position).Id;
             if (string.IsNullOrWhiteSpace(articleId))
             {
+                Application.Current.Properties["IsFormPageOpen"] = false;
                 await _dialogService.DisplayAlertAsync("Bookmark problem", "There was a problem adding a bookmark, please try again.", "OK");
                 return;
             }

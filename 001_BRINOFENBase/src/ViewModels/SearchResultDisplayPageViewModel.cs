@@ -100,14 +100,14 @@ namespace BRINOFEN.Base.ViewModels
         private void LoadExternalWebContent(string externalContentUrl)
         {
             var navigationParameters = new NavigationParameters(
-                $"url={externalContentUrl}");
+                $"url={System.Uri.EscapeDataString(externalContentUrl)}");
             _navigationService.NavigateAsync("ExternalWebContentPage", navigationParameters);
         }
 
         private async void OpenVideoPlayer(string videoLink)
         {
             var navigationParameters = new NavigationParameters(
-                $"videoLink={videoLink}");
+                $"videoLink={System.Uri.EscapeDataString(videoLink)}");
             await _navigationService.NavigateAsync("VideoPlayerPage", navigationParameters);
             // The open flag is cleared only after the navigation has completed.
             Application.Current.Properties["IsSearchResultDisplayPageOpen"] = false;

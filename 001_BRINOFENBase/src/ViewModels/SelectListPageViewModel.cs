@@ -119,13 +119,13 @@ namespace BRINOFEN.Base.ViewModels
             if (selectedItem.Id == "cpd")
             {
                 var navigationParametersForCpd = new NavigationParameters(
-                    $"selectedItemName={selectedItem.Name}&selectedItemValue={selectedItem.Value}");
+                    $"selectedItemName={Uri.EscapeDataString(selectedItem.Name ?? string.Empty)}&selectedItemValue={selectedItem.Value}");
                 await _navigationService.GoBackAsync(navigationParametersForCpd);
                 return;
             }
 
             var navigationParameters = new NavigationParameters(
-                $"selectListQuestionId={SelectListQuestionId}&selectedItemId={selectedItem.Id}&selectedItemName={selectedItem.Name}&selectListQuestionValue={selectedItem.Value}");
+                $"selectListQuestionId={SelectListQuestionId}&selectedItemId={selectedItem.Id}&selectedItemName={Uri.EscapeDataString(selectedItem.Name ?? string.Empty)}&selectListQuestionValue={selectedItem.Value}");
             await _navigationService.GoBackAsync(navigationParameters);
         }
 
