@@ -164,11 +164,13 @@ namespace BrivoLin.Tests
             var email = Vm<EmailEditorPageViewModel>();
             foreach (var (typed, confirmed, message) in new[] { ("", "", "Please add a valid email address."),
                 ("jo.peer@example", "jo.peer@example", "Please add a valid email address."),
-                ("jo.peer@example.org", "jo.peer@example.com", "The email doesn't match.") })
+                ("jo.peer@example.org", "jo.peer@example.com", "The email doesn't match."),
+                ("jonathan.peerstone.members.example", "jonathan.peerstone.members.example", "Please add a valid email address.") })
             {
                 (email.EditorText, email.ConfirmEditorText, email.ValidationMessage) = (typed, confirmed, null);
+                var checkTime = System.Diagnostics.Stopwatch.StartNew();
                 email.SaveText.Execute(null);
-                Assert.Equal((true, message), (email.ShowValidationMessage, email.ValidationMessage));
+                Assert.Equal((true, message, true), (email.ShowValidationMessage, email.ValidationMessage, checkTime.Elapsed < TimeSpan.FromSeconds(2)));
             }
             email.ClosePage.Execute();
             Shown<GenericFormPage>();
@@ -255,10 +257,17 @@ namespace BrivoLin.Tests
                 UserContent = new[] { new { Id = 0, ArticleId = Welcome, user.UserId, CpdGuid = tablet, ContentType = "PeerDiscussion",
                     Name = "From the tablet", UpdateDate = DateTime.UtcNow.AddMinutes(1), Content = new[] { new { Id = "1", Question = "Title", Answer = "From the tablet" } } } }
             });
+            // A record saved without a content type (from the web) is synced too.
+            Server("SaveUserData", new { user.UserId, UserContent = new[] { new { Id = 0, ArticleId = Welcome, user.UserId, Name = "From the web", UpdateDate = DateTime.UtcNow.AddMinutes(1) } } });
             App.UserDataManager.SyncUserData();
             TestDevice.RunUntil(() => Repo.GetUserContentOfTypeForArticleId(Welcome, FormType.PeerDiscussion)?.CpdGuid == tablet);
             var notes = Repo.GetUserContentForUserId(user.UserId).Where(r => r.CpdGuid == note.CpdGuid).ToList();
             Assert.True(notes.Count == 1 && int.Parse(notes[0].Id) > 0, "the note keeps one row, under the server's id");
+
+            // The article opens with its note and other content marked; the typeless record is kept and hinders nothing.
+            Assert.Contains(Repo.GetUserContentForArticleId(Welcome, user.UserId), r => r.ContentType == null);
+            carousel.NavigateCommand.Execute("/MXMasterDetailPage/BaseNavigationPage/MasterCarousel?goToarticleId=" + Welcome);
+            TestDevice.RunUntil(() => Forms.CurrentPage.BindingContext is MasterCarouselViewModel c && c != carousel && c.Items?.ElementAtOrDefault(c.Position)?.Id == Welcome && c.ArticleHasNote && c.ArticleHasContent);
         }
     }
 }

@@ -96,8 +96,10 @@ namespace BRINOFEN.Base.ViewModels
         public bool ValidateEmail(string email)
         {
             // The domain part must end in a dot and at least two letters, so an address like
-            // "a@host" without a top-level part is rejected.
-            Regex regex = new Regex("^[A-Za-z0-9\"_](([\\.\\-]?[a-zA-Z0-9\\+\"_]+)*)@([A-Za-z0-9]+)(([\\.\\-]?[a-zA-Z0-9]+)*)\\.([A-Za-z]{2,})$");
+            // "a@host" without a top-level part is rejected. A dot or hyphen must be followed by a
+            // letter or digit; each character is matched once, so a long address without an at
+            // sign fails at once instead of backtracking.
+            Regex regex = new Regex("^[A-Za-z0-9\"_](?:[a-zA-Z0-9\\+\"_]|[\\.\\-](?=[a-zA-Z0-9\\+\"_]))*@[A-Za-z0-9](?:[A-Za-z0-9]|[\\.\\-](?=[A-Za-z0-9]))*\\.[A-Za-z]{2,}$");
 
             try
             {
