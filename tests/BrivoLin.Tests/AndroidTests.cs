@@ -125,8 +125,8 @@ namespace BrivoLin.Tests
             // Logged in, the welcome article's issue downloaded: its rows in the menu, then the CPD form's editors.
             var carousel = LearningTests.OpenWelcomeArticle();
             TestDevice.RunUntil(() => Menu.Categories.Count == 2);
-            Menu.ExpandClicked.Execute(Menu.Categories[1]);
-            TestDevice.RunUntil(() => Menu.Categories[1].Count == 3);
+            // The article opens its issue's group in the menu (a tap now would close it again).
+            TestDevice.RunUntil(() => Menu.Categories[1].Key.Selected && Menu.Categories[1].Count == 3);
             var rows = ((ITemplatedItemsView<Cell>)((FlyoutPage)Xamarin.Forms.Application.Current.MainPage).Flyout.FindByName<Xamarin.Forms.ListView>("menuItems")).TemplatedItems;
             var bars = rows.SelectMany(row => ((ViewCell)row).View.Descendants()).OfType<RoundCornersProgressBar>().ToArray();
             Assert.Equal(3, bars.Length);

@@ -227,8 +227,8 @@ namespace BRINOFEN.Base.ViewModels
         {
             if (category == null)
                 return;
-            // Toggles the group open or closed. Opening appends freshly fetched children and
-            // closing clears them, so two fast taps can add the same children twice.
+            // Toggles the group open or closed. Opening appends freshly fetched children unless a
+            // second tap closed the group while they were fetched; closing clears them.
             category.Key.Selected = !category.Key.Selected;
             if (category.Key.Selected)
             {
@@ -243,7 +243,10 @@ namespace BRINOFEN.Base.ViewModels
                     await _errorLog.PostErrorMessage(_contentRepository, ex.Message, ex.StackTrace);
                 }
 
-                category.AddRange(dbChildItems);
+                if (category.Key.Selected)
+                {
+                    category.AddRange(dbChildItems);
+                }
             }
             else
             {
@@ -363,8 +366,8 @@ namespace BRINOFEN.Base.ViewModels
         }
         private void DoChildItemClicked(ExpandableMenuItem item)
         {
-            // The first branch uses ?.Name and tolerates a missing folder. The second dereferences
-            // Name directly and throws when the folder is not found.
+            // Both branches use ?.Name, so a proxy row whose id is no folder (a group's) gets no
+            // title.
             if (GroupRootLevelItems || item.IsMasterFolder)
             {
                 if (item.IsTemplateProxy)
@@ -389,7 +392,7 @@ namespace BRINOFEN.Base.ViewModels
                     var itemTappedMsg = new ContentNavigationMessage
                     {
                         NodeId = item.Id,
-                        NodeTitle = _contentRepository.GetFolderName(item.Id).Name,
+                        NodeTitle = _contentRepository.GetFolderName(item.Id)?.Name,
                     };
                     _eventAggregator.GetEvent<ContentMenuNavigationEvent>().Publish(itemTappedMsg);
                     _eventAggregator.GetEvent<SetCarouselPositionByIndexEvent>().Publish(0);
@@ -853,14 +856,15 @@ namespace BRINOFEN.Base.ViewModels
                                 queuedMenuItem.ShowProgressBar = true;
                             }
 
-                            await contentManager.GetContent(topItemInQueue);
+                            var queuedIsDownloaded = await contentManager.GetContent(topItemInQueue);
 
                             if (queuedMenuItem != null)
                             {
                                 _eventAggregator.GetEvent<UpdateRootTemplateAfterDownloadFromMenu>().Publish();
                                 queuedMenuItem.ShowDownloadedState = true;
                                 queuedMenuItem.ShowProgressBar = false;
-                                queuedMenuItem.IsDownloaded = true;
+                                // A failed download shows the row's download button again.
+                                queuedMenuItem.IsDownloaded = queuedIsDownloaded;
                             }
                             _eventAggregator.GetEvent<CurrentDownloadProgressEvent>().Publish(0);
                             ((List<string>)Application.Current.Properties["DownloadsQueue"]).Remove(topItemInQueue);
@@ -874,6 +878,13 @@ namespace BRINOFEN.Base.ViewModels
             }
             catch (Exception ex)
             {
+                // A download that threw is no longer in progress, and its row offers the download
+                // again unless the issue was stored.
+                Application.Current.Properties["IsDonloadingInProgress"] = false;
+                menuItem.IsDownloaded = _contentRepository.GetFolderIsDownloaded(menuItem.Id);
+                menuItem.ShowDownloadedState = true;
+                menuItem.ShowProgressBar = false;
+                _eventAggregator.GetEvent<CurrentDownloadProgressEvent>().Publish(0);
                 await _errorLog.PostErrorMessage(_contentRepository, $"There was a problem downloading issue from the menu: {ex.Message}", ex.StackTrace);
             }
             finally
