@@ -143,7 +143,7 @@ namespace BRINOFEN.Base.ViewModels
             // The list is rebuilt from the repository rather than edited in place, so it matches
             // what is still stored.
             DownloadedItems = await GetDownloadedMasterFolders();
-            
+            Title = DownloadedItems.Count > 0 ? "Manage Downloads" : "Nothing downloaded yet";
         }
 
         private void DoClosePage()

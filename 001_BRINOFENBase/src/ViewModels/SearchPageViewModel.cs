@@ -99,8 +99,8 @@ namespace BRINOFEN.Base.ViewModels
 
         /// <summary>
         /// Authorisation runs before the blank check, so even an empty term can start the auth
-        /// flow. Blank terms then stop without touching the results. Search exceptions are
-        /// swallowed, and the analytics event is still pushed.
+        /// flow. Blank terms then stop without touching the results. A search that throws is logged
+        /// and shows no results, and the analytics event is still pushed.
         /// </summary>
         public async void DoSearch(string searchTerm)
         {
@@ -125,7 +125,9 @@ namespace BRINOFEN.Base.ViewModels
             }
             catch (System.Exception e)
             {
-
+                SearchResults = new ObservableCollection<SearchResultItem>();
+                SearchResultSummary = "No results found";
+                await _errorLog.PostErrorMessage(_contentRepository, e.Message, e.StackTrace);
             }
             PushEvent();
         }

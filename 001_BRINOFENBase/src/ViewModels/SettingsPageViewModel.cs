@@ -270,7 +270,7 @@ namespace BRINOFEN.Base.ViewModels
             bool result = await ConfirmEvent("Warning!", (string)Application.Current.Resources["ResetAppWarningMessage"], "Reset app", "Cancel");
             if (result)
             {
-                _navigationService.GoBackAsync();
+                await _navigationService.GoBackAsync();
 
                 _contentRepository.ResetAppDatabase();
 

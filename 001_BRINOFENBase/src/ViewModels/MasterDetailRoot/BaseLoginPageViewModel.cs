@@ -151,7 +151,7 @@ namespace BRINOFEN.Base.ViewModels.MasterDetailRoot
                 return null;
             }
 
-            if (string.IsNullOrEmpty(CredentialOne) || string.IsNullOrEmpty(CredentialTwo))
+            if (string.IsNullOrWhiteSpace(CredentialOne) || string.IsNullOrWhiteSpace(CredentialTwo))
             {
                 ShowNetworkError("Empty Fields", "Please fill in both fields in order to login.");
                 return null;

@@ -16,6 +16,7 @@ namespace BRINOFEN.Base.Views.Utility
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
