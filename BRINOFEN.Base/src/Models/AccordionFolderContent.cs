@@ -164,7 +164,7 @@ namespace BRINOFEN.Base.Models
 					Margin = new Thickness(0, 0, 0, 50)
 				};
 
-				var contentLayout = _contentRepository.GetImageById(contentFolder.ImageId);
+				var coverImage = _contentRepository.GetImageById(contentFolder.ImageId);
 
 				var topStripStack = new StackLayout
 				{
@@ -184,7 +184,7 @@ namespace BRINOFEN.Base.Models
 				var cvr = new FFImageLoading.Forms.CachedImage
 				{
 					DownsampleToViewSize = true,
-					Source = ImageHandler.GetImageLocation(contentLayout.Location, 0),
+					Source = ImageHandler.GetImageLocation(coverImage.Location, 0),
 					Aspect = Aspect.Fill,
 				};
 
@@ -494,7 +494,7 @@ namespace BRINOFEN.Base.Models
 
 								rowContainer.GestureRecognizers.Add(tg);
 
-								var name1 = new ConstrainedLabel()
+								var itemTitle = new ConstrainedLabel()
 								{
 									MaxLines = 2,
 									Text = item.NodeName,
@@ -522,7 +522,7 @@ namespace BRINOFEN.Base.Models
 									last = true;
 								}
 
-								rowContainer.Children.Add(name1);
+								rowContainer.Children.Add(itemTitle);
 								itemsContainer.Children.Add(rowContainer);
 
 								// The margined last row gets no separator line.
@@ -722,7 +722,7 @@ namespace BRINOFEN.Base.Models
 		{
 			if ((bool)Application.Current.Resources["AccordionWidgetUseLocalStyles"])
 			{
-				var settings = new WidgetSettings
+				return new WidgetSettings
 				{
 					StaticTitleText = "Contents",
 					StaticTitleColor = "#ffffff",
@@ -732,12 +732,10 @@ namespace BRINOFEN.Base.Models
 					ChildItemTitleColor = "#ffffff",
 					GroupingColors = new string[] { "#1A1A1A", "#1A1A1A", "#1A1A1A", "#1A1A1A", "#1A1A1A" }
 				};
-				return settings;
 			}
 			else
 			{
-				var settings = JsonConvert.DeserializeObject<WidgetSettings>(styleProperties);
-				return settings;
+				return JsonConvert.DeserializeObject<WidgetSettings>(styleProperties);
 			}
 		}
 
