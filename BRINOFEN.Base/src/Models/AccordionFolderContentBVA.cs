@@ -157,8 +157,8 @@ namespace BRINOFEN.Base.Models
                                 {
                                     layoutParent.Margin = new Thickness(0, 0, 0, 50);
                                 }
-                                var divider = new Animation(v => itemsContainer.HeightRequest = v, childItems.Count * (((Device.Idiom == TargetIdiom.Tablet) ? 100 : 60) + 1), 0d);
-                                divider.Commit(itemsContainer, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) => itemsContainer.IsVisible = false, () => false);
+                                var animation = new Animation(v => itemsContainer.HeightRequest = v, childItems.Count * (((Device.Idiom == TargetIdiom.Tablet) ? 100 : 60) + 1), 0d);
+                                animation.Commit(itemsContainer, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) => itemsContainer.IsVisible = false, () => false);
 
                             }
                             else
@@ -173,8 +173,8 @@ namespace BRINOFEN.Base.Models
                                 itemsContainer.IsVisible = true;
                                 // Each child row is 60 (100 on tablets) high plus its 1-pixel separator.
                                 int nodeHeight = ((Device.Idiom == TargetIdiom.Tablet) ? 100 : 60) + 1;
-                                var divider = new Animation(v => itemsContainer.HeightRequest = v, 0, (childItems.Any(x => x.NodeId == lastNodeId) ? lastItemHeightiPhoneCompensate : 0) + (childItems.Count * nodeHeight));
-                                divider.Commit(itemsContainer, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) => itemsContainer.IsVisible = true, () => false);
+                                var animation = new Animation(v => itemsContainer.HeightRequest = v, 0, (childItems.Any(x => x.NodeId == lastNodeId) ? lastItemHeightiPhoneCompensate : 0) + (childItems.Count * nodeHeight));
+                                animation.Commit(itemsContainer, "SimpleAnimation", 16, 180, Easing.Linear, (v, c) => itemsContainer.IsVisible = true, () => false);
                             }
                         };
 
