@@ -615,14 +615,14 @@ namespace BRINOFEN.Base.Models
                             .ToList();
                     }
 
-                    // z also counts advert children that are skipped. If the last child is an
+                    // childCounter also counts advert children that are skipped. If the last child is an
                     // advert, no row gets the iPhone bottom margin.
-                    int z = 0;
+                    int childCounter = 0;
                     bool lastGroupItem = false;
 
                     foreach (BRINOFEN.Base.Structure child in childItems)
                     {
-                        z++;
+                        childCounter++;
                         // Empty advert folder mimicry
                         if (child.NodeName.ToLower().Contains("ad |"))
                             continue;
@@ -665,7 +665,7 @@ namespace BRINOFEN.Base.Models
                             WidthRequest = Device.Idiom == TargetIdiom.Tablet ? 32 : 32,
                         };
                         // Check if is last item
-                        if (Device.Idiom == TargetIdiom.Phone && Device.RuntimePlatform == Device.iOS && z == childItems.Count && compensateiOSButtomMargin)
+                        if (Device.Idiom == TargetIdiom.Phone && Device.RuntimePlatform == Device.iOS && childCounter == childItems.Count && compensateiOSButtomMargin)
                         {
                             // Recorded so the collapse handler can tell which group holds the last
                             // item.
