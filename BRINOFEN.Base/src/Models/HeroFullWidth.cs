@@ -324,8 +324,8 @@ namespace BRINOFEN.Base.Models
             heroStaticTitle.Style = (Style)Xamarin.Forms.Application.Current.Resources["templateHeroStaticTitleStyle"];
             heroUnderline.Style = (Style)Xamarin.Forms.Application.Current.Resources["heroBoxUnderlineStyle"];
 
-            Frame frame1 = new Frame();
-            frame1.Style = (Style)Xamarin.Forms.Application.Current.Resources["heroFrame"];
+            Frame innerFrame = new Frame();
+            innerFrame.Style = (Style)Xamarin.Forms.Application.Current.Resources["heroFrame"];
 
             var stackLayout = new StackLayout
             {
@@ -349,14 +349,14 @@ namespace BRINOFEN.Base.Models
                 }
                 ));
 
-            double overlaySize1 = 0;
-            // Same corner-badge sizing as the tablet branch: the x constraint sets overlaySize1 to
+            double phoneOverlaySize = 0;
+            // Same corner-badge sizing as the tablet branch: the x constraint sets phoneOverlaySize to
             // 28% of the image width, and the other three constraints reuse it.
             relativeLayout.Children.Add(downloadOverlay,
-                    xConstraint: Constraint.RelativeToView(templateImage, (parent, view) => { overlaySize1 = view.Width * .28; return view.Width - overlaySize1; }),
-                    yConstraint: Constraint.RelativeToView(templateImage, (parent, view) => { return view.Height - overlaySize1; }),
-                    widthConstraint: Constraint.RelativeToView(templateImage, (parent, view) => { return overlaySize1; }),
-                    heightConstraint: Constraint.RelativeToView(templateImage, (parent, view) => { return overlaySize1; }));
+                    xConstraint: Constraint.RelativeToView(templateImage, (parent, view) => { phoneOverlaySize = view.Width * .28; return view.Width - phoneOverlaySize; }),
+                    yConstraint: Constraint.RelativeToView(templateImage, (parent, view) => { return view.Height - phoneOverlaySize; }),
+                    widthConstraint: Constraint.RelativeToView(templateImage, (parent, view) => { return phoneOverlaySize; }),
+                    heightConstraint: Constraint.RelativeToView(templateImage, (parent, view) => { return phoneOverlaySize; }));
 
 
             titleGroup.Style = (Style)Xamarin.Forms.Application.Current.Resources["templateHeroTitleGroupStyle"];
@@ -371,9 +371,9 @@ namespace BRINOFEN.Base.Models
             titleGroup.Children.Add(heroSubtitle);
             stackLayout.Children.Add(titleGroup);
 
-            frame1.Content = stackLayout;
+            innerFrame.Content = stackLayout;
 
-            layout.Children.Add(frame1);
+            layout.Children.Add(innerFrame);
 
             parentFrame.Content = layout;
 
