@@ -388,9 +388,9 @@ namespace BRINOFEN.Base.ViewModels
         protected async void DoGoToArticle()
         {
             // An empty parent folder id is taken to mean the article is not in the content tree.
-            var articleExistsInTree = _contentRepository.GetMasterParentFolderId(ArticleId);
+            var masterParentFolderId = _contentRepository.GetMasterParentFolderId(ArticleId);
 
-            if(string.IsNullOrWhiteSpace(articleExistsInTree))
+            if(string.IsNullOrWhiteSpace(masterParentFolderId))
             {
                 await _dialogService.DisplayAlertAsync((string)Xamarin.Forms.Application.Current.Resources["GoToArticleMissingTitle"], (string)Xamarin.Forms.Application.Current.Resources["GoToArticleMissingMessage"], "OK");
                 return;
@@ -443,8 +443,7 @@ namespace BRINOFEN.Base.ViewModels
         {
             try
             {
-                var res = await _dialogService.DisplayAlertAsync(header, title, yesWord, noWord);
-                return res;
+                return await _dialogService.DisplayAlertAsync(header, title, yesWord, noWord);
             }
             catch (Exception ec)
             {
@@ -792,8 +791,7 @@ namespace BRINOFEN.Base.ViewModels
                         // The rate is the value of the option whose name matches the answer, or 0
                         // if none matches. When several select lists qualify, the last one
                         // processed wins.
-                        float points = selectOptions.FirstOrDefault(x => x.Name == question.QuestionAnswer)?.Value ?? 0;
-                        CPDPointsMultiplier = points;
+                        CPDPointsMultiplier = selectOptions.FirstOrDefault(x => x.Name == question.QuestionAnswer)?.Value ?? 0;
                     }
                 }
             }
