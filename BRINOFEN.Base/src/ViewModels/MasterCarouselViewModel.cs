@@ -807,17 +807,17 @@ namespace BRINOFEN.Base.ViewModels
             else
             {
                 var firstChildId = _contentRepository.GetFirstChild(nodeId);                
-                var itemIndexTwo = Items.ToList().FindIndex(i => i.Id == firstChildId);
-                if (itemIndexTwo > -1)
+                var firstChildIndex = Items.ToList().FindIndex(i => i.Id == firstChildId);
+                if (firstChildIndex > -1)
                 {
                     // If neither the node nor its first child is in the carousel, Position is left
                     // unchanged.
-                    Position = itemIndexTwo;                    
+                    Position = firstChildIndex;                    
                 }
-                var folderName = _contentRepository.GetFolder(nodeId);
-                if (folderName != null)
+                var folder = _contentRepository.GetFolder(nodeId);
+                if (folder != null)
                 {
-                    Title = folderName.Name;
+                    Title = folder.Name;
                 }
             }
         }
