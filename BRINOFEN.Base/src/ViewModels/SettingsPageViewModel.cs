@@ -181,8 +181,7 @@ namespace BRINOFEN.Base.ViewModels
 
         private void GetAppInfo()
         {
-            string appName = appVersionProvider.AppVersion;
-            AppVersion = appName;
+            AppVersion = appVersionProvider.AppVersion;
         }
 
         private void SetSelectedTextSizeUI(string size)
