@@ -105,9 +105,9 @@ namespace BRINOFEN.Base.ViewModels
         }
         private async void DoOpenPlayer()
         {
-            string url2 = "https://api.soundcloud.com/tracks/606942543/stream?client_id=YOUR_SOUNDCLOUD_CLIENT_ID";
+            string streamUrl = "https://api.soundcloud.com/tracks/606942543/stream?client_id=YOUR_SOUNDCLOUD_CLIENT_ID";
 
-            NavigationParameters np = new NavigationParameters("videoLink=" + url2);
+            NavigationParameters np = new NavigationParameters("videoLink=" + streamUrl);
             await _navigationService.NavigateAsync("VideoPlayerPage",np);
             // This flag is written only after the navigation task has completed.
             Application.Current.Properties["IsSearchResultDisplayPageOpen"] = false;
@@ -146,8 +146,7 @@ namespace BRINOFEN.Base.ViewModels
             }
             // The stored value must be a JSON array of HelpItem objects. Malformed JSON throws
             // here, and this method does not catch it.
-            var items = Newtonsoft.Json.JsonConvert.DeserializeObject<List<HelpItem>>(settings.Value);
-            HelpItems = items;
+            HelpItems = Newtonsoft.Json.JsonConvert.DeserializeObject<List<HelpItem>>(settings.Value);
 
         }
         
@@ -328,9 +327,7 @@ namespace BRINOFEN.Base.ViewModels
             IAppVersionProvider versionProvider = DependencyService.Get<IAppVersionProvider>();
             var deviceName = deviceInfoService.GetDeviceName();
 
-            var formattedEmailFooter = String.Format(emailFooterTemplate, (string)Application.Current.Resources["appName"], versionProvider.AppVersion, deviceName);
-
-            return formattedEmailFooter;
+            return String.Format(emailFooterTemplate, (string)Application.Current.Resources["appName"], versionProvider.AppVersion, deviceName);
         }
         private void DoClosePage()
         {
