@@ -179,22 +179,21 @@ namespace BRINOFEN.Base.ViewModels
                 var image = Items.FirstOrDefault(i => i.Id == (string)parameters["imageId"]);
                 if (image != null)
                 {
-                    var index = Items.IndexOf(image);
-                    Position = index;
+                    Position = Items.IndexOf(image);
                 }
             }
         }
 
         private async Task<ObservableCollection<NodeBase>> GetArticleImagesAsync(string articleId)
         {
-            var _articleImages = await _contentRepository.GetArticleImagesAsync(articleId);
+            var articleImages = await _contentRepository.GetArticleImagesAsync(articleId);
             var gallery = new ObservableCollection<NodeBase>();
 
-            foreach (var article in _articleImages)
+            foreach (var image in articleImages)
             {
                 // Only the Id is set. Items keep the repository's order, which is what Position
                 // indexes.
-                gallery.Add(new GalleryImage(_contentRepository, _eventAggregator, _deviceInfo) { Id = article.Id });
+                gallery.Add(new GalleryImage(_contentRepository, _eventAggregator, _deviceInfo) { Id = image.Id });
             }
             return gallery;
         }
