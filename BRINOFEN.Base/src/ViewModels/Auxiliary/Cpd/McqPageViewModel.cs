@@ -351,9 +351,7 @@ namespace BRINOFEN.Base.ViewModels.Auxiliary.Cpd
         /// </summary>
         private int GetResultPercent(int result)
         {
-            var percent = (int)Math.Round(100 * result / (double)QuestionCount);
-
-            return percent;
+            return (int)Math.Round(100 * result / (double)QuestionCount);
         }
 
         private void PushEvent()
