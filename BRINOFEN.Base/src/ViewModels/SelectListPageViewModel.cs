@@ -101,8 +101,7 @@ namespace BRINOFEN.Base.ViewModels
                     return;
                 }
 
-                var selectListItems = JsonConvert.DeserializeObject<List<SelectListItem>>(options);
-                this.Items = selectListItems;
+                this.Items = JsonConvert.DeserializeObject<List<SelectListItem>>(options);
             }
             catch (System.Exception e)
             {         
