@@ -229,13 +229,13 @@ namespace BRINOFEN.Base.ViewModels
                      NextPlaylistHref = collections.next_href;
                  } 
 
-                foreach (var collection in collections.collection)
+                foreach (var playlistTrack in collections.collection)
                 {
                     var track = new MediaPlayerItem()
                     {
-                        Id = collection.id.ToString(),
-                        Title = collection.title,
-                        ImageUrl = collection.artwork_url
+                        Id = playlistTrack.id.ToString(),
+                        Title = playlistTrack.title,
+                        ImageUrl = playlistTrack.artwork_url
                     };
 
                     playlists.Add(track);
