@@ -74,8 +74,8 @@ namespace BRINOFEN.Base.Views
             {
                 ViewModel.HasNavigationBar = !ViewModel.HasNavigationBar;
                 // Mirror of the show animation, from 61 down to 0, ending pinned at 0.
-                Animation animationShow = new Animation(v => mxNavigaitonBar.HeightRequest = v, 61, 0);
-                animationShow.Commit(this, "SimpleAnimationHide", 16, 350, Easing.SinInOut, (v, c) => mxNavigaitonBar.HeightRequest = 0, () => false);
+                Animation animationHide = new Animation(v => mxNavigaitonBar.HeightRequest = v, 61, 0);
+                animationHide.Commit(this, "SimpleAnimationHide", 16, 350, Easing.SinInOut, (v, c) => mxNavigaitonBar.HeightRequest = 0, () => false);
             }
         }
 
