@@ -78,7 +78,7 @@ namespace BRINOFEN.Base.Views.Widgets
                 Style = (Style)Application.Current.Resources["titleWidgetLogoStyle"]
             };
 
-            var logoImage2 = new Image
+            var secondaryLogoImage = new Image
             {
                 Style = (Style)Application.Current.Resources["titleWidgetSecondaryLogoStyle"]
             };
@@ -91,7 +91,7 @@ namespace BRINOFEN.Base.Views.Widgets
             };
 
             logoContainer.Children.Add(logoImage);
-            logoContainer.Children.Add(logoImage2);
+            logoContainer.Children.Add(secondaryLogoImage);
 
             labelContainer.Children.Add(label);
             labelContainer.Children.Add(labelSecond);
