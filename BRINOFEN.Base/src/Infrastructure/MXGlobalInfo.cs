@@ -248,7 +248,7 @@ namespace BRINOFEN.Base.Infrastructure
 
             if (cellType == "Issue")
             {
-                singleItemHeight = (int)Math.Round((float)cellWidth * 1 * imageAspect);
+                singleItemHeight = (int)Math.Round(cellWidth * imageAspect);
 
                 if (Device.RuntimePlatform == Device.iOS)
                 {
