@@ -283,13 +283,13 @@ namespace BRINOFEN.Base.Services
             return dataStored;
         }
 
-        private bool RevertStructureNodesForUpdatingIssues(List<Structure> successfullyExecutedSQLCommands)
+        private bool RevertStructureNodesForUpdatingIssues(List<Structure> structureNodesBackup)
         {
             try
             {
                 List<string> restoreOldSQLCommands = new List<string>();
 
-                foreach (Structure structure in successfullyExecutedSQLCommands)
+                foreach (Structure structure in structureNodesBackup)
                 {
                     string sqlCommand = "INSERT OR REPLACE INTO Structure ([Id], [ParentId], [NodeId], [TableName])\r\n" +
                                 "                                VALUES('" + EscapeSqlValue(structure.Id) + "', '" + EscapeSqlValue(structure.ParentId) + "','" + EscapeSqlValue(structure.NodeId) + "', '" + EscapeSqlValue(structure.TableName) + "')";
@@ -400,8 +400,7 @@ namespace BRINOFEN.Base.Services
 
         private async Task<bool> Cleanup(string updateSandboxPath)
         {
-            bool isDeleted = await FileManager.DeleteLocalPath(updateSandboxPath);
-            return isDeleted;
+            return await FileManager.DeleteLocalPath(updateSandboxPath);
         }
 
         private async Task<bool> ExecuteQSLCommands(string updateSandboxPath, string sqlCommandsFileName = "")
@@ -590,23 +589,17 @@ namespace BRINOFEN.Base.Services
 
         private List<string> DecodeSQLCommands(string jsonSQLCommandsFile)
         {
-            List<string> sqlCommands = JsonConvert.DeserializeObject<List<string>>(jsonSQLCommandsFile);
-
-            return sqlCommands;
+            return JsonConvert.DeserializeObject<List<string>>(jsonSQLCommandsFile);
         }
 
         private List<string> DecodeImageList(string jsonFileToDecode)
         {
-            List<string> jsonList = JsonConvert.DeserializeObject<List<string>>(jsonFileToDecode);
-
-            return jsonList;
+            return JsonConvert.DeserializeObject<List<string>>(jsonFileToDecode);
         }
 
         private List<string> DecodeIssuesToUpdateList(string jsonFileToDecode)
         {
-            List<string> jsonList = JsonConvert.DeserializeObject<List<string>>(jsonFileToDecode);
-
-            return jsonList;
+            return JsonConvert.DeserializeObject<List<string>>(jsonFileToDecode);
         }
 
         private static string EscapeSqlValue(string value)
