@@ -177,8 +177,7 @@ namespace BRINOFEN.Base.Services
                     {
                         using (HttpContent hcontent = response.Content)
                         {
-                            string serializedPayLoad = await hcontent.ReadAsStringAsync();
-                            return serializedPayLoad;
+                            return await hcontent.ReadAsStringAsync();
                         }
                     }
                     else
@@ -264,8 +263,7 @@ namespace BRINOFEN.Base.Services
                     {
                         using (HttpContent content = response.Content)
                         {
-                            string serializedUserDataModel = await content.ReadAsStringAsync();
-                            return serializedUserDataModel;
+                            return await content.ReadAsStringAsync();
                         }
                     }
                     else
@@ -388,9 +386,7 @@ namespace BRINOFEN.Base.Services
                     if (response.IsSuccessStatusCode)
                     {
                         var serialized = await response.Content.ReadAsStringAsync();
-                        var results = JsonConvert.DeserializeObject<UserStatusResponse>(serialized);
-
-                        return results;
+                        return JsonConvert.DeserializeObject<UserStatusResponse>(serialized);
                     }
                     else
                     {
@@ -428,8 +424,7 @@ namespace BRINOFEN.Base.Services
 
                     if (response.IsSuccessStatusCode)
                     {
-                        var serialized = await response.Content.ReadAsStringAsync();
-                        return serialized;
+                        return await response.Content.ReadAsStringAsync();
                     }
                     else
                     {
