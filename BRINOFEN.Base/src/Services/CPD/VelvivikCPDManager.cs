@@ -22,9 +22,7 @@ namespace BRINOFEN.Base.Services.CPD
         /// </summary>
         public async Task<int> SetCPDYear()
         {
-            var cpdyear = 0;
-
-            return cpdyear;
+            return 0;
         }
 
         public void SubmittedCPDSuccess()

@@ -251,8 +251,7 @@ namespace BRINOFEN.Base.Services.UserData
             var userContentModel = await GetUserContentData();
             var user = await _contentRepository.GetCurrentUserAsync();
             var httpService = new HttpService(_errorLog, _contentRepository);
-            var result = await httpService.SendUserDataModelToServer(_pushUserContentToServer, user.LoginType, JsonConvert.SerializeObject(userContentModel));
-            return result;
+            return await httpService.SendUserDataModelToServer(_pushUserContentToServer, user.LoginType, JsonConvert.SerializeObject(userContentModel));
         }
 
         /// <summary>
@@ -327,8 +326,7 @@ namespace BRINOFEN.Base.Services.UserData
         public async Task<string> ExportUserContent(object json)
         {
             var httpService = new HttpService(_errorLog, _contentRepository);
-            string result = await httpService.SendUserReport(_exportSummaryUrl, json);
-            return result;
+            return await httpService.SendUserReport(_exportSummaryUrl, json);
         }
 
         private void DoUpploadUserContentToServer()

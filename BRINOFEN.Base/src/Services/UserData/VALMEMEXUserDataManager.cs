@@ -102,8 +102,7 @@ namespace BRINOFEN.Base.Services.UserData
             var user = _contentRepository.GetCurrentUser();
 
             var httpService = new HttpService(_errorLog, _contentRepository);
-            var result = await httpService.SendUserDataModelToServer(_pushUserContentToServer, user.LoginType, JsonConvert.SerializeObject(userContentModel));
-            return result;
+            return await httpService.SendUserDataModelToServer(_pushUserContentToServer, user.LoginType, JsonConvert.SerializeObject(userContentModel));
         }
 
 
