@@ -19,8 +19,7 @@ namespace BrivoLin.Droid
             string dbPath = fileService.GetLocalFilePath(localSettings._dbFileName);
             // The second argument is storeDateTimeAsTicks, so DateTime columns are stored as ticks
             // and both connection types must agree on it to read the same file.
-            var conn = new SQLiteAsyncConnection(dbPath, true);
-            return conn;
+            return new SQLiteAsyncConnection(dbPath, true);
         }
 
         #endregion

@@ -19,8 +19,7 @@ namespace BrivoLin.Droid
             string dbPath = fileService.GetLocalFilePath(localSettings._dbFileName);
             // Same path and ticks setting as the async service, so both open the same database
             // file consistently.
-            var conn = new SQLiteConnection(dbPath, true);
-            return conn;
+            return new SQLiteConnection(dbPath, true);
         }
 
         #endregion

@@ -37,7 +37,7 @@ namespace BrivoLin.Droid.CustomRenderers
                 // Padding is in raw pixels, so it looks smaller on denser screens.
                 Control.SetPadding(7, 20, 7, 20);
 
-                if (((EntryNoUnderline)Element).IsPassword == true)
+                if (element.IsPassword == true)
                 {
                     // native code
                     Typeface typeface = Typeface.CreateFromAsset(Context.Assets, "Fonts/OpenSans-Light.ttf");

@@ -129,9 +129,9 @@ namespace BrivoLin.Droid.CustomRenderers
 
         public override bool ShouldOverrideUrlLoading(WebView view, string url) {
             MXWebViewRenderer renderer;
-            bool isWeakReference = _webViewRenderer.TryGetTarget(out renderer);
+            bool isRendererAlive = _webViewRenderer.TryGetTarget(out renderer);
             // Once the renderer is gone, the platform's default loading decision is used.
-            if (!isWeakReference) {
+            if (!isRendererAlive) {
                 return base.ShouldOverrideUrlLoading(view, url);
             }
 

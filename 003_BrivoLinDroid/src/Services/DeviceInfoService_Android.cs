@@ -7,8 +7,7 @@ namespace BrivoLin.Droid.Services
         public string GetDeviceName()
         {
             // Returns the model string from the build, not a name the user set.
-            var deviceName = Android.OS.Build.Model;
-            return deviceName;
+            return Android.OS.Build.Model;
         }
     }
 }

@@ -12,8 +12,8 @@ namespace BrivoLin.Droid.CustomRenderers.CarouselViewControl
         /// </summary>
         public static ViewGroup ToAndroid(this Xamarin.Forms.View view, Xamarin.Forms.Rectangle size)
         {
-            Xamarin.Forms.Platform.Android.Platform.SetRenderer((Xamarin.Forms.VisualElement)view, Xamarin.Forms.Platform.Android.Platform.CreateRenderer((Xamarin.Forms.VisualElement)view));
-            var renderer = Xamarin.Forms.Platform.Android.Platform.GetRenderer((Xamarin.Forms.VisualElement)view);
+            Xamarin.Forms.Platform.Android.Platform.SetRenderer(view, Xamarin.Forms.Platform.Android.Platform.CreateRenderer(view));
+            var renderer = Xamarin.Forms.Platform.Android.Platform.GetRenderer(view);
             var viewGroup = renderer.ViewGroup;
             renderer.Tracker.UpdateLayout();
             var layoutParams = new ViewGroup.LayoutParams((int)size.Width, (int)size.Height);

@@ -31,7 +31,7 @@ namespace BrivoLin.Droid.CustomRenderers.CollectionViewComponent
         {
             var itemView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.CollectionViewCell, parent, false);
             var holder = new CollectionViewHolder(itemView, OnItemClick, _buttonClickListener);
-            holder.ImagePath.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)Application.Current.Properties["RecyclerViewHeight"]);
+            holder.Image.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)Application.Current.Properties["RecyclerViewHeight"]);
             return holder;
         }
 
@@ -41,8 +41,8 @@ namespace BrivoLin.Droid.CustomRenderers.CollectionViewComponent
             var item = _collectionView.Items[position];
             cell.Title.Text = item.Title;
             cell.SubTitle.Text = item.SubTitle;
-            cell.ImagePath.SetImageURI(Android.Net.Uri.Parse(item.ImagePath));
-            cell.DownloadedImageOverlayPath.Visibility = item.IsDownloaded ? ViewStates.Gone : ViewStates.Visible;
+            cell.Image.SetImageURI(Android.Net.Uri.Parse(item.ImagePath));
+            cell.DownloadedImageOverlay.Visibility = item.IsDownloaded ? ViewStates.Gone : ViewStates.Visible;
         }
 
         private void OnItemClick(object sender, int position)

@@ -11,8 +11,8 @@ namespace BrivoLin.Droid.CustomRenderers.CollectionViewComponent
 {
     public class CollectionViewHolder : RecyclerView.ViewHolder
     {
-        public ImageViewAsync ImagePath { get; private set; }
-        public ImageViewAsync DownloadedImageOverlayPath { get; private set; }
+        public ImageViewAsync Image { get; private set; }
+        public ImageViewAsync DownloadedImageOverlay { get; private set; }
 
         public TextView Title { get; private set; }
         public TextView SubTitle { get; private set;}
@@ -25,8 +25,8 @@ namespace BrivoLin.Droid.CustomRenderers.CollectionViewComponent
         {
             Title = itemView.FindViewById<TextView>(Resource.Id.collectionName);
             SubTitle = itemView.FindViewById<TextView>(Resource.Id.collectionSubTitle);
-            ImagePath = itemView.FindViewById<ImageViewAsync>(Resource.Id.collectionImage);
-            DownloadedImageOverlayPath = itemView.FindViewById<ImageViewAsync>(Resource.Id.collectionImageDownloadStatus);
+            Image = itemView.FindViewById<ImageViewAsync>(Resource.Id.collectionImage);
+            DownloadedImageOverlay = itemView.FindViewById<ImageViewAsync>(Resource.Id.collectionImageDownloadStatus);
             ItemClickAction = listener;
             ActorSelectBtnClickAction = buttonClickListener;
             itemView.Click -= OnItemClick;
@@ -40,12 +40,12 @@ namespace BrivoLin.Droid.CustomRenderers.CollectionViewComponent
 
         private void OnItemClick(object sender, EventArgs position)
         {
-            ItemClickAction(sender, (int)this.Position);
+            ItemClickAction(sender, this.Position);
         }
 
         private void OnActorSelectBtnClick(object sender, EventArgs position)
         {
-            ActorSelectBtnClickAction(sender, (int)this.Position);
+            ActorSelectBtnClickAction(sender, this.Position);
         }
     }
 }

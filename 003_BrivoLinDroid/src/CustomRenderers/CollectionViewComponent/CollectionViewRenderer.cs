@@ -32,7 +32,6 @@ namespace BrivoLin.Droid.CustomRenderers.CollectionViewComponent
         {
             base.OnElementChanged(e);
 
-            var old = e.OldElement;
             if (e.NewElement != null)
             {
                 DisplayMetrics displayMetrics = Resources.DisplayMetrics;
@@ -105,20 +104,18 @@ namespace BrivoLin.Droid.CustomRenderers.CollectionViewComponent
         private int ConvertPixelsToDp(float pixelValue)
         {
             // Truncates, so 300 px at density 2.75 gives 109 dp.
-            int dp = (int)((pixelValue) / Resources.DisplayMetrics.Density);
-            return dp;
+            return (int)(pixelValue / Resources.DisplayMetrics.Density);
         }
 
         private int CalculateCellHeight(int columnsCount)
         {
             DisplayMetrics displayMetrics = Resources.DisplayMetrics;
-            var width = (int)displayMetrics.WidthPixels;
+            var width = displayMetrics.WidthPixels;
             // Full width in pixels minus 60 px, e.g. 1080 - 60 = 1020.
             var xInset =  width - 60;
             // 1020 / 2 = 510, then 459 after the 0.9 factor.
             var cellWidth = (int)(Math.Round((double)xInset / columnsCount * 0.9) );
-            var cellHeight = (int)(Math.Round(cellWidth * MXConstants.IMAGE_ASPECT));
-            return cellHeight;
+            return (int)Math.Round(cellWidth * MXConstants.IMAGE_ASPECT);
         }
     }
 

@@ -23,12 +23,11 @@ namespace BrivoLin.Droid.CustomRenderers.UIControls
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
-            var element = Element;
             if (Control != null)
             {
                 // Reapplied on each property change so background colour updates reach the native
                 // button.
-                Control.SetBackgroundColor(element.BackgroundColor.ToAndroid());
+                Control.SetBackgroundColor(Element.BackgroundColor.ToAndroid());
             }
         }
 
@@ -38,7 +37,6 @@ namespace BrivoLin.Droid.CustomRenderers.UIControls
 
             if(Control != null)
             {
-                var element = Element;
                 Control.SetAllCaps(false);
                 // A null state-list animator removes the default press elevation and shadow.
                 Control.StateListAnimator = null;
@@ -46,7 +44,7 @@ namespace BrivoLin.Droid.CustomRenderers.UIControls
                 Android.App.Application.Context.Theme.ResolveAttribute(Resource.Attribute.selectableItemBackground, outValue, true);
 
                 // A flat colour background replaces the default drawable, including its ripple.
-                Control.SetBackgroundColor(element.BackgroundColor.ToAndroid());
+                Control.SetBackgroundColor(Element.BackgroundColor.ToAndroid());
             }
         }
     }
