@@ -1,4 +1,4 @@
-// Stand-in for the small Android names 003 uses (Mono.Android): the framework's resource ids (Android.Resource),
+// Stand-in for the small Android names BrivoLin.Droid uses (Mono.Android): the framework's resource ids (Android.Resource),
 // Android.Provider.ContactsContract, Android.Animation.StateListAnimator and Android.Net.Uri.
 namespace Android
 {
